@@ -1,0 +1,28 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace BetterBuildMenu.Tests;
+
+public class StartTests
+{
+    [Fact]
+    public void LoadedPluginPatchesTheGameWritesItsSettingsAndReloadsWithOneCopyOfItsObjects()
+    {
+        using var game = TestGame.Start();
+        Assert.Contains("BetterBuildMenu 0.2.0 loaded (harmony id betterbuildmenu)", game.Output);
+        string cfg = File.ReadAllText(Path.Combine(game.ConfigDir, "BetterBuildMenu.cfg"));
+        Assert.Contains("[Search]", cfg);
+        Assert.Contains("DumpPieces = false", cfg);
+
+        // The game's own search only keeps "Wood wall"-like names; the patch adds the stone wall by its
+        // material words too.
+        game.Run("build", "type wall");
+        Assert.Contains(game.Menu.m_pieceButtons, b => b.gameObject.activeSelf && b.Piece.name == "stone_wall");
+
+        game.Run("key Escape", "reload", "build");
+        foreach (string name in new[] { "BetterBuildMenu_SearchColumn", "BetterBuildMenu_Pins", "BetterBuildMenu_Buildable", "BetterBuildMenu_Highlight" })
+            Assert.Equal(1, Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None).Count(t => t.name == name));
+    }
+}
