@@ -41,7 +41,8 @@ namespace GameHost
             GameUi.Build();
             session.World.CreateWorldObjects();
             session.World.CreatePlayer().OnSpawned();
-            session.Frames(1);
+            // The game runs a few frames before the player does anything.
+            session.Frames(5);
             return session;
         }
 
