@@ -120,7 +120,10 @@ internal static class CraftTabs {
         if (_buttons is not null && _buttons.All(button => button != null)) {
             return;
         }
+        // Destroy hides the bar, which empties Shown; the tabs to show are kept.
+        var shown = Shown.ToList();
         Destroy();
+        Shown.AddRange(shown);
 
         var original = gui.m_tabCraft;
         var colors = original.GetComponent<ButtonTextColor>();

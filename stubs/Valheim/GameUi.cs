@@ -539,6 +539,8 @@ public static class GameUi
         var hud = go.gameObject.AddComponent<MessageHud>();
         hud.m_messageText = topLeft;
         hud.m_messageCenterText = center;
+        hud.m_messageIcon = Img(At("TopLeftIcon", go, V(0, 1), V(0, 1), V(20, -80), V(28, 28)), Color.white);
+        hud.m_messageIcon.enabled = false;
         MessageHud.instance = hud;
     }
 

@@ -173,11 +173,12 @@ public class MessageHud : MonoBehaviour
     public static MessageHud instance;
     public TMP_Text m_messageText;
     public TMP_Text m_messageCenterText;
+    public Image m_messageIcon;
     public float m_centerDuration = 4f;
     public float m_topLeftDuration = 6f;
     public int m_maxTopLeft = 4;
 
-    private readonly List<(string text, float until)> m_topLeft = new List<(string, float)>();
+    private readonly List<(string text, float until, Sprite icon)> m_topLeft = new List<(string, float, Sprite)>();
     private float m_centerUntil;
 
     private void Awake() => instance = this;
@@ -193,7 +194,7 @@ public class MessageHud : MonoBehaviour
         }
         else
         {
-            m_topLeft.Add((text, Time.unscaledTime + m_topLeftDuration));
+            m_topLeft.Add((text, Time.unscaledTime + m_topLeftDuration, icon));
             while (m_topLeft.Count > m_maxTopLeft) m_topLeft.RemoveAt(0);
             Refresh();
         }
@@ -210,6 +211,9 @@ public class MessageHud : MonoBehaviour
         var lines = new List<string>();
         foreach (var m in m_topLeft) lines.Add(m.text);
         m_messageText.text = string.Join("\n", lines);
+        // The newest message's icon.
+        var icon = m_topLeft.Count > 0 ? m_topLeft[m_topLeft.Count - 1].icon : null;
+        if (m_messageIcon != null) { m_messageIcon.sprite = icon; m_messageIcon.enabled = icon != null; }
     }
 }
 
