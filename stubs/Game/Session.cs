@@ -98,8 +98,8 @@ namespace GameHost
                 case "craft": InventoryGui.instance.Show(StationByName(rest)); Frames(1); break;
                 case "rightclick-item": RightClickItem(rest); break;
                 case "look": Player.SetHoverObject(rest == "none" ? null : ContainerByName(rest).gameObject); Frames(1); break;
-                case "give": World.AddItem(Player.GetInventory(), $"{Need(a, 0)}:{Count(a, 1, 1)}"); Frames(1); break;
-                case "take": Player.GetInventory().RemoveItem(World.Item(Need(a, 0)).m_itemData.m_shared.m_name, Count(a, 1, 1)); Frames(1); break;
+                case "give": World.AddItem(Inv(a), $"{Need(a, 0)}:{Count(a, 1, 1)}"); Frames(1); break;
+                case "take": Inv(a).RemoveItem(World.Item(Need(a, 0)).m_itemData.m_shared.m_name, Count(a, 1, 1)); Frames(1); break;
                 case "set": Set(Need(a, 0), Need(a, 1), string.Join(" ", a.Skip(2))); Frames(1); break;
                 case "reload": Chainloader.Unload(); Chainloader.LoadPlugins(PluginsDir); Frames(1); break;
                 case "respawn": Player.OnSpawned(); Frames(1); break;
@@ -114,6 +114,9 @@ namespace GameHost
             }
             return true;
         }
+
+        // The player's inventory, or the container named after the item and amount.
+        private Inventory Inv(string[] a) => a.Length > 2 ? ContainerByName(a[2]).GetInventory() : Player.GetInventory();
 
         private static string Need(string[] a, int i) => i < a.Length ? a[i] : throw new FormatException("missing argument");
         private static int Count(string[] a, int i, int fallback) => i < a.Length ? (int)Num(a[i]) : fallback;
