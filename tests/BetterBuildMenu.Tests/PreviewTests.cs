@@ -150,9 +150,9 @@ container Near $piece_chest 2x1 pos=105,0,5";
         Assert.False(Slot(0, 1).m_durability.gameObject.activeSelf);
         GuiBar worn = Slot(1, 1).m_durability, broken = Slot(2, 1).m_durability;
         Assert.True(worn.gameObject.activeSelf);
-        Assert.Equal(0.5f, worn.GetValue(), 3);
+        Assert.Equal(worn.m_width / 2, worn.m_bar.rect.width, 1);
         Assert.Equal(worn.m_originalColor, worn.m_barImage.color);
-        Assert.Equal(1f, broken.GetValue());
+        Assert.Equal(broken.m_width, broken.m_bar.rect.width, 1);
         Assert.Equal(Color.red, broken.m_barImage.color);
     }
 
