@@ -186,6 +186,8 @@ namespace GameHost
             foreach (string spec in Specs(l.Opt("inventory"))) AddItem(player.GetInventory(), spec, l);
             foreach (string name in Specs(l.Opt("unknown"))) player.m_unknownPieces.Add(name);
             foreach (string name in Specs(l.Opt("favourites"))) player.m_favoritePieces.Add(name);
+            // data=KEY:VALUE, one entry of the player's custom data (the value may hold commas).
+            if (l.Opt("data") is { } data && data.IndexOf(':') is > 0 and var c) player.m_customData[data[..c]] = data[(c + 1)..];
             for (int i = 0; i < Int(l.Opt("effects") ?? "0", l); i++) player.m_statusEffects.Add("Effect" + (i + 1));
             if (l.Opt("equip") is { } equip)
                 player.EquipItem(player.GetInventory().GetAllItems().FirstOrDefault(i => i.m_dropPrefab != null && i.m_dropPrefab.name == equip));
