@@ -11,55 +11,45 @@ using UnityEngine.UI;
 public abstract class BuildUiPieceList
 {
     public BuildUi m_buildUi;
-    public string m_label = "";
 
-    protected List<Piece> AvailablePieces()
-    {
-        var tool = m_buildUi != null ? m_buildUi.m_currentBuildTool : null;
-        return tool != null ? tool.m_availablePieces : new List<Piece>();
-    }
+    protected List<Piece> AvailablePieces() => m_buildUi.m_currentBuildTool != null ? m_buildUi.m_currentBuildTool.m_availablePieces : new List<Piece>();
 
-    // The list's tags as (id, label), in menu order.
     public abstract List<(int id, string label)> GetTags();
 
     // The current tool's pieces under the tag; -1 gives them all.
     public abstract void GetAvailablePiecesWithTag(int tagId, IList<Piece> resultOut);
+
+    protected void Fill(IList<Piece> resultOut, Predicate<Piece> match)
+    {
+        resultOut.Clear();
+        foreach (var piece in AvailablePieces()) if (match(piece)) resultOut.Add(piece);
+    }
 }
 
-// Tags are the usage flags of the pieces; a tag's id is its flag's bit index.
+// The tags are the pieces' usage flags; a tag's id is its flag's bit index.
 public class ByUsagePieceList : BuildUiPieceList
 {
     public override List<(int id, string label)> GetTags()
     {
         var used = Piece.PieceUsage.None;
-        foreach (var piece in AvailablePieces()) if (piece != null) used |= piece.m_usage;
+        foreach (var piece in AvailablePieces()) used |= piece.m_usage;
         var tags = new List<(int, string)>();
         for (int id = 0; id < 31; id++)
-        {
-            var flag = GetTagById(id);
-            if (flag != Piece.PieceUsage.FullStack && (used & flag) != 0) tags.Add((id, flag.ToString()));
-        }
+            if (GetTagById(id) != Piece.PieceUsage.FullStack && (used & GetTagById(id)) != 0) tags.Add((id, GetTagById(id).ToString()));
         return tags;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override void GetAvailablePiecesWithTag(int tagId, IList<Piece> resultOut)
-    {
-        resultOut.Clear();
-        var tag = GetTagById(tagId);
-        foreach (var piece in AvailablePieces())
-            if (piece != null && (tagId < 0 || (piece.m_usage & tag) != 0)) resultOut.Add(piece);
-    }
+    public override void GetAvailablePiecesWithTag(int tagId, IList<Piece> resultOut) =>
+        Fill(resultOut, piece => tagId < 0 || (piece.m_usage & GetTagById(tagId)) != 0);
 
     public Piece.PieceUsage GetTagById(int tagId) => tagId < 0 || tagId > 30 ? Piece.PieceUsage.None : (Piece.PieceUsage)(1 << tagId);
 }
 
-// Tags are the pieces' main materials (the requirement with the largest amount), in order of first use.
+// The tags are the pieces' main materials (the requirement with the largest amount), in order of first use.
 public class ByMaterialPieceList : BuildUiPieceList
 {
-    private readonly List<ItemDrop> m_materials = new List<ItemDrop>();
-
-    public static ItemDrop MainMaterial(Piece piece)
+    private static ItemDrop MainMaterial(Piece piece)
     {
         Piece.Requirement main = null;
         foreach (var req in piece.m_resources)
@@ -67,52 +57,36 @@ public class ByMaterialPieceList : BuildUiPieceList
         return main?.m_resItem;
     }
 
-    private void Refresh()
+    private List<ItemDrop> Materials()
     {
-        m_materials.Clear();
+        var materials = new List<ItemDrop>();
         foreach (var piece in AvailablePieces())
-        {
-            var material = piece != null ? MainMaterial(piece) : null;
-            if (material != null && !m_materials.Contains(material)) m_materials.Add(material);
-        }
+            if (MainMaterial(piece) is ItemDrop material && !materials.Contains(material)) materials.Add(material);
+        return materials;
     }
 
     public override List<(int id, string label)> GetTags()
     {
-        Refresh();
-        var tags = new List<(int, string)>();
-        for (int i = 0; i < m_materials.Count; i++) tags.Add((i, Localization.instance.Localize(m_materials[i].m_itemData.m_shared.m_name)));
-        return tags;
+        var materials = Materials();
+        return materials.ConvertAll(m => (materials.IndexOf(m), Localization.instance.Localize(m.m_itemData.m_shared.m_name)));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void GetAvailablePiecesWithTag(int tagId, IList<Piece> resultOut)
     {
-        resultOut.Clear();
-        Refresh();
-        var material = GetTagById(tagId);
-        if (tagId >= 0 && material == null) return;
-        foreach (var piece in AvailablePieces())
-            if (piece != null && (tagId < 0 || MainMaterial(piece) == material)) resultOut.Add(piece);
+        var materials = Materials();
+        Fill(resultOut, piece => tagId < 0 || (tagId < materials.Count && MainMaterial(piece) == materials[tagId]));
     }
-
-    public ItemDrop GetTagById(int tagId) => tagId >= 0 && tagId < m_materials.Count ? m_materials[tagId] : null;
 }
 
-// The pieces the player marked as favourites; no tags.
+// The player's favourite pieces; no tags.
 public class FavoritePieceList : BuildUiPieceList
 {
     public override List<(int id, string label)> GetTags() => new List<(int, string)>();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public override void GetAvailablePiecesWithTag(int tagId, IList<Piece> resultOut)
-    {
-        resultOut.Clear();
-        var player = Player.m_localPlayer;
-        if (player == null) return;
-        foreach (var piece in AvailablePieces())
-            if (piece != null && player.m_favoritePieces.Contains(Utils.GetPrefabName(piece.gameObject))) resultOut.Add(piece);
-    }
+    public override void GetAvailablePiecesWithTag(int tagId, IList<Piece> resultOut) =>
+        Fill(resultOut, piece => Player.m_localPlayer.m_favoritePieces.Contains(Utils.GetPrefabName(piece.gameObject)));
 }
 
 public class BuildUi : MonoBehaviour
@@ -122,7 +96,6 @@ public class BuildUi : MonoBehaviour
     public GuiInputField m_searchField;
     public TMP_Text m_searchPlaceholder;
     public ScrollRect m_tagListScrollRect;
-    public RectTransform m_tagListContent;
     public BuildUiTagButton m_showAllTagsButton;
     public RectTransform m_materialSeparator;
     public BuildUiTagButton m_tagButtonPrefab;
@@ -134,56 +107,40 @@ public class BuildUi : MonoBehaviour
     public List<BuildUiPieceButton> m_pieceButtons = new List<BuildUiPieceButton>();
     public List<BuildUiTagButton> m_tagButtons = new List<BuildUiTagButton>();
     public List<BuildUiTagButton> m_tagButtonPool = new List<BuildUiTagButton>();
-    public List<Button> m_pieceListButtons = new List<Button>();
+    public List<Button> m_pieceListButtons;
     public BuildUiPieceList[] m_pieceLists;
     public int m_currentPieceList;
     public int m_currentTagId = -1;
-    public int m_hoveredTagId = int.MinValue;
     public PieceTable m_currentBuildTool;
     public BuildUiPieceButton m_currentHoveredPieceButton;
     public FavoritesDropdown m_favoritesDropdown;
-    public Color m_listButtonColor = new Color(0.25f, 0.22f, 0.18f, 0.9f);
-    public Color m_listButtonSelectedColor = new Color(0.6f, 0.45f, 0.2f, 1f);
 
     private readonly List<Piece> m_pieces = new List<Piece>();
-    private bool m_initialized;
 
-    // Wires the parts together once the window is built.
     public void Init()
     {
-        if (m_initialized) return;
-        m_initialized = true;
-        EnsureLists();
-        m_showAllTagsButton.Hover += OnHoverTag;
-        m_showAllTagsButton.Selected += OnSelectTag;
-        m_showAllTagsButton.NavigatedTo += OnNavigatedToTag;
+        m_pieceLists = new BuildUiPieceList[] { new ByUsagePieceList { m_buildUi = this }, new ByMaterialPieceList { m_buildUi = this }, new FavoritePieceList { m_buildUi = this } };
+        Listen(m_showAllTagsButton);
         m_searchField.onValueChanged.AddListener(UpdateSearch);
     }
 
-    private void EnsureLists()
+    private void Listen(BuildUiTagButton button)
     {
-        if (m_pieceLists != null) return;
-        m_pieceLists = new BuildUiPieceList[]
-        {
-            new ByUsagePieceList { m_buildUi = this, m_label = "By usage" },
-            new ByMaterialPieceList { m_buildUi = this, m_label = "By material" },
-            new FavoritePieceList { m_buildUi = this, m_label = "Favourites" },
-        };
+        button.Hover += OnHoverTag;
+        button.Selected += OnSelectTag;
+        button.NavigatedTo += OnNavigatedToTag;
     }
-
-    public bool IsOpen() => gameObject.activeSelf;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OpenBuildMenu()
     {
-        Init();
         var player = Player.m_localPlayer;
-        var tool = player != null ? player.GetBuildTool() : null;
+        var tool = player.GetBuildTool();
         if (tool == null) return;
         tool.UpdateAvailable(player);
         m_currentBuildTool = tool;
         m_currentHoveredPieceButton = null;
-        if (!gameObject.activeSelf) gameObject.SetActive(true);
+        gameObject.SetActive(true);
         m_favoritesDropdown.Close();
         m_tagListContainer.gameObject.SetActive(true);
         m_pieceView.offsetMin = new Vector2(m_tagListOpenOffset, m_pieceView.offsetMin.y);
@@ -201,63 +158,45 @@ public class BuildUi : MonoBehaviour
 
     public void SetPieceList(int index)
     {
-        EnsureLists();
-        m_currentPieceList = Mathf.Clamp(index, 0, m_pieceLists.Length - 1);
+        m_currentPieceList = index;
         m_currentTagId = -1;
         UpdateTags();
         UpdatePieceButtons();
     }
 
-    // Rebuilds the tag buttons of the current piece list from the pool.
-    public void UpdateTags()
+    private void UpdateTags()
     {
-        EnsureLists();
         foreach (var button in m_tagButtons)
         {
-            if (button == null) continue;
             button.SetToggled(false);
             button.gameObject.SetActive(false);
             m_tagButtonPool.Add(button);
         }
         m_tagButtons.Clear();
-        foreach (var (id, label) in m_pieceLists[m_currentPieceList].GetTags())
-        {
-            var button = CreateTagButtonFromPool();
-            button.Setup(label, id, false);
-        }
+        foreach (var (id, label) in m_pieceLists[m_currentPieceList].GetTags()) CreateTagButtonFromPool().Setup(label, id, false);
         m_showAllTagsButton.Setup("All", -1, false);
         m_showAllTagsButton.SetToggled(false);
-        if (!TryGetTagButtonById(m_currentTagId, out var current))
-        {
-            m_currentTagId = -1;
-            TryGetTagButtonById(-1, out current);
-        }
-        if (current != null) current.SetToggled(true);
+        if (!TryGetTagButtonById(m_currentTagId, out var current)) TryGetTagButtonById(m_currentTagId = -1, out current);
+        current.SetToggled(true);
         for (int i = 0; i < m_pieceListButtons.Count; i++)
-        {
-            var image = m_pieceListButtons[i] != null ? m_pieceListButtons[i].GetComponent<Image>() : null;
-            if (image != null) image.color = i == m_currentPieceList ? m_listButtonSelectedColor : m_listButtonColor;
-        }
+            m_pieceListButtons[i].GetComponent<Image>().color = i == m_currentPieceList ? BuildUiTagButton.Toggled : GameUi.ButtonColor;
         PlaceSeparator();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public BuildUiTagButton CreateTagButtonFromPool()
     {
-        BuildUiTagButton button = null;
-        while (button == null && m_tagButtonPool.Count > 0)
+        BuildUiTagButton button;
+        if (m_tagButtonPool.Count > 0)
         {
             button = m_tagButtonPool[m_tagButtonPool.Count - 1];
             m_tagButtonPool.RemoveAt(m_tagButtonPool.Count - 1);
         }
-        if (button == null)
+        else
         {
-            var go = Instantiate(m_tagButtonPrefab.gameObject, m_tagListContent, false);
-            go.name = "TagButton";
-            button = go.GetComponent<BuildUiTagButton>();
-            button.Hover += OnHoverTag;
-            button.Selected += OnSelectTag;
-            button.NavigatedTo += OnNavigatedToTag;
+            button = Instantiate(m_tagButtonPrefab.gameObject, m_tagListScrollRect.content, false).GetComponent<BuildUiTagButton>();
+            button.name = "TagButton";
+            Listen(button);
         }
         button.gameObject.SetActive(true);
         button.transform.SetAsLastSibling();
@@ -265,36 +204,26 @@ public class BuildUi : MonoBehaviour
         return button;
     }
 
-    // The separator sits right below the list's first entry (All), while there are tags to set apart.
+    // The separator sits right below the first entry (All) while there are tags to set apart.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void PlaceSeparator()
     {
-        bool show = m_tagButtons.Count > 0;
-        if (m_materialSeparator.gameObject.activeSelf != show) m_materialSeparator.gameObject.SetActive(show);
+        m_materialSeparator.gameObject.SetActive(m_tagButtons.Count > 0);
         m_materialSeparator.SetSiblingIndex(1);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public bool TryGetTagButtonById(int tagId, out BuildUiTagButton button)
     {
-        if (tagId == -1)
-        {
-            button = m_showAllTagsButton;
-            return button != null;
-        }
-        foreach (var tag in m_tagButtons)
-            if (tag != null && tag.TagId == tagId) { button = tag; return true; }
-        button = null;
-        return false;
+        button = tagId == -1 ? m_showAllTagsButton : m_tagButtons.Find(tag => tag.TagId == tagId);
+        return button != null;
     }
 
-    // Fills the pooled buttons with the current list's pieces under the current tag, then applies the search.
+    // Fills the pooled buttons with the pieces under the current tag, then applies the search.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdatePieceButtons()
     {
-        EnsureLists();
-        m_pieces.Clear();
-        if (m_currentBuildTool != null) m_pieceLists[m_currentPieceList].GetAvailablePiecesWithTag(m_currentTagId, m_pieces);
+        m_pieceLists[m_currentPieceList].GetAvailablePiecesWithTag(m_currentTagId, m_pieces);
         while (m_pieceButtons.Count < m_pieces.Count)
         {
             var go = Instantiate(m_pieceButtonPrefab.gameObject, m_pieceButtonsContainer, false);
@@ -303,10 +232,8 @@ public class BuildUi : MonoBehaviour
         }
         for (int i = 0; i < m_pieceButtons.Count; i++)
         {
-            var button = m_pieceButtons[i];
-            bool used = i < m_pieces.Count;
-            button.Setup(used ? m_pieces[i] : null);
-            if (button.gameObject.activeSelf != used) button.gameObject.SetActive(used);
+            m_pieceButtons[i].Setup(i < m_pieces.Count ? m_pieces[i] : null);
+            m_pieceButtons[i].gameObject.SetActive(i < m_pieces.Count);
         }
         if (m_searchField.isActiveAndEnabled) UpdateSearch(m_searchField.text);
         else ConfigureButtonNavigation();
@@ -316,14 +243,9 @@ public class BuildUi : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateSearch(string term)
     {
-        string query = term == null ? "" : term.Trim();
-        var localization = Localization.instance;
         foreach (var button in m_pieceButtons)
-        {
-            bool show = button.Piece != null
-                && (query.Length == 0 || localization.Localize(button.Piece.m_name).IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0);
-            if (button.gameObject.activeSelf != show) button.gameObject.SetActive(show);
-        }
+            button.gameObject.SetActive(button.Piece != null
+                && Localization.instance.Localize(button.Piece.m_name).IndexOf((term ?? "").Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
         ConfigureButtonNavigation();
     }
 
@@ -336,7 +258,7 @@ public class BuildUi : MonoBehaviour
         UpdatePieceButtons();
     }
 
-    public void OnHoverTag(int tagId) => m_hoveredTagId = tagId;
+    public void OnHoverTag(int tagId) { }
 
     // Moving onto a tag with the gamepad selects it.
     public void OnNavigatedToTag(int tagId)
@@ -344,12 +266,9 @@ public class BuildUi : MonoBehaviour
         if (ZInput.IsGamepadActive() && tagId != m_currentTagId) OnSelectTag(tagId);
     }
 
-    // Selects the piece for building and closes the menu.
     public void OnSelectPiece(Piece piece)
     {
-        var player = Player.m_localPlayer;
-        if (player == null || piece == null || !player.SetSelectedPiece(piece)) return;
-        player.PlayButtonSound();
+        if (piece == null || !Player.m_localPlayer.SetSelectedPiece(piece)) return;
         Hud.HidePieceSelection();
     }
 
@@ -357,16 +276,7 @@ public class BuildUi : MonoBehaviour
     public void OnHoverPiece(BuildUiPieceButton button)
     {
         m_currentHoveredPieceButton = button;
-        if (Hud.instance != null) Hud.instance.OnHoverPiece(button != null ? button.Piece : null);
-    }
-
-    public void ToggleFavorite(Piece piece)
-    {
-        var player = Player.m_localPlayer;
-        if (player == null || piece == null) return;
-        string name = Utils.GetPrefabName(piece.gameObject);
-        if (!player.m_favoritePieces.Remove(name)) player.m_favoritePieces.Add(name);
-        UpdatePieceButtons();
+        Hud.instance.OnHoverPiece(button != null ? button.Piece : null);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -380,83 +290,53 @@ public class BuildUi : MonoBehaviour
         }
         if (ZInput.GetKeyDown(KeyCode.Escape))
         {
-            if (m_favoritesDropdown.IsOpen()) m_favoritesDropdown.Close();
-            else { Hud.HidePieceSelection(); return; }
+            if (!m_favoritesDropdown.IsOpen()) { Hud.HidePieceSelection(); return; }
+            m_favoritesDropdown.Close();
         }
-        if (m_searchPlaceholder != null)
-        {
-            bool empty = string.IsNullOrEmpty(m_searchField.text) && !m_searchField.isFocused;
-            if (m_searchPlaceholder.enabled != empty) m_searchPlaceholder.enabled = empty;
-        }
+        m_searchPlaceholder.enabled = string.IsNullOrEmpty(m_searchField.text) && !m_searchField.isFocused;
         foreach (var button in m_pieceButtons)
             if (button.Piece != null && button.gameObject.activeSelf) button.UpdateRequirements();
     }
+
+    private static List<Selectable> Shown<T>(Transform parent)
+    {
+        var list = new List<Selectable>();
+        foreach (Transform child in parent)
+            if (child.gameObject.activeSelf && child.GetComponent<T>() != null) list.Add(child.GetComponent<Selectable>());
+        return list;
+    }
+
+    private static Selectable At(List<Selectable> list, int i, bool valid = true) => valid && i >= 0 && i < list.Count ? list[i] : null;
+
+    private static void Link(Selectable s, Selectable left, Selectable right, Selectable up, Selectable down) => s.navigation =
+        new Navigation { mode = Navigation.Mode.Explicit, selectOnLeft = left, selectOnRight = right, selectOnUp = up, selectOnDown = down };
 
     // Explicit navigation over the shown piece buttons in grid order and down the tag list.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ConfigureButtonNavigation()
     {
-        var pieces = new List<Selectable>();
-        foreach (Transform child in m_pieceButtonsContainer)
-        {
-            if (!child.gameObject.activeSelf || child.GetComponent<BuildUiPieceButton>() == null) continue;
-            var selectable = child.GetComponent<Selectable>();
-            if (selectable != null) pieces.Add(selectable);
-        }
-        int columns = Columns();
-        var edge = GetPieceListEdgeNavigation();
-        for (int i = 0; i < pieces.Count; i++)
-        {
-            var navigation = pieces[i].navigation;
-            navigation.mode = Navigation.Mode.Explicit;
-            navigation.selectOnLeft = i % columns == 0 ? edge.selectOnLeft : pieces[i - 1];
-            navigation.selectOnRight = i + 1 < pieces.Count && (i + 1) % columns != 0 ? pieces[i + 1] : null;
-            navigation.selectOnUp = i - columns >= 0 ? pieces[i - columns] : null;
-            navigation.selectOnDown = i + columns < pieces.Count ? pieces[i + columns] : null;
-            pieces[i].navigation = navigation;
-        }
-        var tags = new List<Selectable>();
-        foreach (Transform child in m_tagListContent)
-        {
-            if (!child.gameObject.activeSelf || child.GetComponent<BuildUiTagButton>() == null) continue;
-            var selectable = child.GetComponent<Selectable>();
-            if (selectable != null) tags.Add(selectable);
-        }
-        for (int i = 0; i < tags.Count; i++)
-        {
-            var navigation = tags[i].navigation;
-            navigation.mode = Navigation.Mode.Explicit;
-            navigation.selectOnUp = i > 0 ? tags[i - 1] : null;
-            navigation.selectOnDown = i + 1 < tags.Count ? tags[i + 1] : null;
-            navigation.selectOnLeft = null;
-            navigation.selectOnRight = pieces.Count > 0 ? pieces[0] : null;
-            tags[i].navigation = navigation;
-        }
-    }
-
-    private int Columns()
-    {
+        var pieces = Shown<BuildUiPieceButton>(m_pieceButtonsContainer);
         var grid = m_pieceButtonsContainer.GetComponent<GridLayoutGroup>();
-        if (grid == null) return 1;
-        float width = m_pieceButtonsContainer.rect.width;
-        return Mathf.Max(1, Mathf.FloorToInt((width - grid.padding.horizontal + grid.spacing.x) / (grid.cellSize.x + grid.spacing.x)));
+        int columns = Mathf.Max(1, Mathf.FloorToInt((m_pieceButtonsContainer.rect.width - grid.padding.horizontal + grid.spacing.x) / (grid.cellSize.x + grid.spacing.x)));
+        var left = GetPieceListEdgeNavigation().selectOnLeft;
+        for (int i = 0; i < pieces.Count; i++)
+            Link(pieces[i], i % columns == 0 ? left : pieces[i - 1], At(pieces, i + 1, (i + 1) % columns != 0), At(pieces, i - columns), At(pieces, i + columns));
+        var tags = Shown<BuildUiTagButton>(m_tagListScrollRect.content);
+        for (int i = 0; i < tags.Count; i++) Link(tags[i], null, At(pieces, 0), At(tags, i - 1), At(tags, i + 1));
     }
 
     // Where navigation leaves the piece list: left goes to the current tag.
     public Navigation GetPieceListEdgeNavigation()
     {
-        var navigation = new Navigation();
-        navigation.mode = Navigation.Mode.Explicit;
-        if (TryGetTagButtonById(m_currentTagId, out var tag) && tag.gameObject.activeInHierarchy)
-            navigation.selectOnLeft = tag.GetComponent<Selectable>();
+        var navigation = new Navigation { mode = Navigation.Mode.Explicit };
+        if (TryGetTagButtonById(m_currentTagId, out var tag) && tag.gameObject.activeInHierarchy) navigation.selectOnLeft = tag.GetComponent<Selectable>();
         return navigation;
     }
 
-    // Scrolls the scroll rect's content just enough that the target is inside the viewport.
+    // Scrolls the content just enough that the target is inside the viewport.
     public static void FocusScrollingAt(RectTransform target, ScrollRect scrollRect)
     {
-        if (target == null || scrollRect == null) return;
-        var viewport = scrollRect.viewport != null ? scrollRect.viewport : (RectTransform)scrollRect.transform;
+        var viewport = scrollRect.viewport;
         var content = target;
         while (content != null && content.parent != viewport) content = content.parent as RectTransform;
         if (content == null) return;
@@ -468,8 +348,7 @@ public class BuildUi : MonoBehaviour
         float shift = top > bounds.yMax ? bounds.yMax - top : bottom < bounds.yMin ? bounds.yMin - bottom : 0f;
         if (shift == 0f) return;
         float max = Mathf.Max(0f, content.rect.height - bounds.height);
-        var position = content.anchoredPosition;
-        content.anchoredPosition = new Vector2(position.x, Mathf.Clamp(position.y + shift, 0f, max));
+        content.anchoredPosition = new Vector2(content.anchoredPosition.x, Mathf.Clamp(content.anchoredPosition.y + shift, 0f, max));
     }
 }
 
@@ -477,35 +356,19 @@ public class BuildUiPieceButton : MonoBehaviour, IPointerEnterHandler, IPointerE
 {
     public Image m_icon;
     public Image m_favoriteStar;
-    public Color m_missingColor = new Color(0.4f, 0.4f, 0.4f, 1f);
 
     public Piece Piece { get; private set; }
 
-    private void Awake()
-    {
-        var button = GetComponent<Button>();
-        if (button != null) button.onClick.AddListener(OnClick);
-    }
+    private void Awake() => GetComponent<Button>().onClick.AddListener(() => { if (Piece != null) Ui()?.OnSelectPiece(Piece); });
 
     private BuildUi Ui() => GetComponentInParent<BuildUi>();
 
-    private void OnClick()
-    {
-        var ui = Ui();
-        if (ui != null && Piece != null) ui.OnSelectPiece(Piece);
-    }
-
     public void OnPointerEnter(PointerEventData eventData)
     {
-        var ui = Ui();
-        if (ui != null && Piece != null) ui.OnHoverPiece(this);
+        if (Piece != null) Ui()?.OnHoverPiece(this);
     }
 
-    public void OnPointerExit(PointerEventData eventData)
-    {
-        var ui = Ui();
-        if (ui != null) ui.OnHoverPiece(null);
-    }
+    public void OnPointerExit(PointerEventData eventData) => Ui()?.OnHoverPiece(null);
 
     public void Setup(Piece piece)
     {
@@ -517,120 +380,80 @@ public class BuildUiPieceButton : MonoBehaviour, IPointerEnterHandler, IPointerE
         if (piece != null) UpdateRequirements();
     }
 
-    // Greys the icon while the player lacks the materials.
+    // The game greys the icon here while the player lacks the materials; the plug-in replaces it.
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void UpdateRequirements()
-    {
-        if (Piece == null) return;
-        var player = Player.m_localPlayer;
-        var color = player == null || player.HaveRequirements(Piece) ? Color.white : m_missingColor;
-        if (m_icon.color != color) m_icon.color = color;
-    }
+    public void UpdateRequirements() { }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void RefreshFavorite()
-    {
-        var player = Player.m_localPlayer;
-        bool favorite = Piece != null && player != null && player.m_favoritePieces.Contains(Utils.GetPrefabName(Piece.gameObject));
-        if (m_favoriteStar != null && m_favoriteStar.gameObject.activeSelf != favorite) m_favoriteStar.gameObject.SetActive(favorite);
-    }
+    private void RefreshFavorite() =>
+        m_favoriteStar.gameObject.SetActive(Piece != null && Player.m_localPlayer.m_favoritePieces.Contains(Utils.GetPrefabName(Piece.gameObject)));
 }
 
 public class BuildUiTagButton : MonoBehaviour, IPointerEnterHandler
 {
+    public static readonly Color Toggled = new Color(0.6f, 0.45f, 0.2f, 1f);
+
     public TMP_Text m_label;
-    public Image m_background;
-    public GameObject m_newMarker;
-    public Color m_normalColor = new Color(0.2f, 0.18f, 0.15f, 0.9f);
-    public Color m_toggledColor = new Color(0.6f, 0.45f, 0.2f, 1f);
     [SerializeField] private int m_tagId = -1;
 
-    public event Action<int> Hover;
-    public event Action<int> Selected;
-    public event Action<int> NavigatedTo;
+    public event Action<int> Hover, Selected, NavigatedTo;
 
-    private bool m_toggled;
     private bool m_wasSelected;
 
     public int TagId => m_tagId;
-    public bool IsToggled => m_toggled;
 
-    private void Awake()
-    {
-        var button = GetComponent<Button>();
-        if (button != null) button.onClick.AddListener(() => Selected?.Invoke(m_tagId));
-    }
+    private void Awake() => GetComponent<Button>().onClick.AddListener(() => Selected?.Invoke(m_tagId));
 
     public void Setup(string label, int tagId, bool isNew)
     {
         m_tagId = tagId;
         m_label.text = label;
-        if (m_newMarker != null) m_newMarker.SetActive(isNew);
     }
 
-    public void SetToggled(bool toggled)
-    {
-        m_toggled = toggled;
-        if (m_background != null) m_background.color = toggled ? m_toggledColor : m_normalColor;
-    }
+    public void SetToggled(bool toggled) => GetComponent<Image>().color = toggled ? Toggled : new Color(0.2f, 0.18f, 0.15f, 0.9f);
 
     public void OnPointerEnter(PointerEventData eventData) => Hover?.Invoke(m_tagId);
 
     private void Update()
     {
-        var es = EventSystem.current;
-        bool selected = es != null && es.currentSelectedGameObject == gameObject;
+        bool selected = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
         if (selected && !m_wasSelected) NavigatedTo?.Invoke(m_tagId);
         m_wasSelected = selected;
     }
 }
 
-// The favourites menu of the build window: a list of the favourite pieces; picking one selects it.
+// The build window's favourites menu: a row per favourite piece; picking one selects it.
 public class FavoritesDropdown : MonoBehaviour
 {
     public GameObject m_list;
-    public RectTransform m_content;
     public GameObject m_rowPrefab;
     public BuildUi m_buildUi;
 
-    private readonly List<GameObject> m_rows = new List<GameObject>();
-
-    public bool IsOpen() => m_list != null && m_list.activeSelf;
+    public bool IsOpen() => m_list.activeSelf;
 
     public void Toggle()
     {
-        if (IsOpen()) Close();
-        else Open();
+        if (IsOpen()) Close(); else Open();
     }
 
-    public void Open()
+    private void Open()
     {
-        foreach (var row in m_rows) if (row != null) { row.transform.SetParent(null, false); Destroy(row); }
-        m_rows.Clear();
-        var player = Player.m_localPlayer;
-        if (player != null && ZNetScene.instance != null)
+        foreach (Transform row in m_list.transform) Destroy(row.gameObject);
+        m_list.transform.DetachChildren();
+        var names = new List<string>(Player.m_localPlayer.m_favoritePieces);
+        names.Sort(StringComparer.Ordinal);
+        foreach (var name in names)
         {
-            var names = new List<string>(player.m_favoritePieces);
-            names.Sort(StringComparer.Ordinal);
-            foreach (var name in names)
-            {
-                var prefab = ZNetScene.instance.GetPrefab(name);
-                var piece = prefab != null ? prefab.GetComponent<Piece>() : null;
-                if (piece == null) continue;
-                var row = Instantiate(m_rowPrefab, m_content, false);
-                row.name = name;
-                row.SetActive(true);
-                var label = row.GetComponentInChildren<TMP_Text>(true);
-                if (label != null) label.text = Localization.instance.Localize(piece.m_name);
-                row.GetComponent<Button>().onClick.AddListener(() => { Close(); m_buildUi.OnSelectPiece(piece); });
-                m_rows.Add(row);
-            }
+            var piece = ZNetScene.instance.GetPrefab(name)?.GetComponent<Piece>();
+            if (piece == null) continue;
+            var row = Instantiate(m_rowPrefab, m_list.transform, false);
+            row.name = name;
+            row.SetActive(true);
+            row.GetComponentInChildren<TMP_Text>(true).text = Localization.instance.Localize(piece.m_name);
+            row.GetComponent<Button>().onClick.AddListener(() => { Close(); m_buildUi.OnSelectPiece(piece); });
         }
         m_list.SetActive(true);
     }
 
-    public void Close()
-    {
-        if (m_list != null && m_list.activeSelf) m_list.SetActive(false);
-    }
+    public void Close() => m_list.SetActive(false);
 }

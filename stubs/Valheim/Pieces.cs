@@ -16,20 +16,16 @@ public class Piece : MonoBehaviour
         Stairs = 1 << 17, Doors = 1 << 18, Seasonal = 1 << 19, FullStack = 1 << 20
     }
 
-    public enum PieceCategory { Misc, Crafting, Building, Furniture, Food, Meads, Feasts }
+    public enum PieceCategory { Misc, Crafting, Building, Furniture }
 
-    public enum ComfortGroup { None, Fire, Bed, Banner, Chair, Table, Carpet }
+    public enum ComfortGroup { None, Fire, Bed }
 
     [Serializable]
     public class Requirement
     {
         public ItemDrop m_resItem;
         public int m_amount = 1;
-        public int m_amountPerLevel = 1;
-        public bool m_recover = true;
-
-        // Quality 0 or 1 is the first build or craft; each further level costs m_amountPerLevel.
-        public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
+        public int GetAmount(int qualityLevel) => m_amount;
     }
 
     public string m_name = "";
@@ -44,7 +40,6 @@ public class Piece : MonoBehaviour
     public int m_comfort;
     public ComfortGroup m_comfortGroup;
 
-    // The world key that makes this piece cost nothing.
     public GlobalKeys FreeBuildKey() => GlobalKeys.NoBuildCost;
 }
 
@@ -54,49 +49,32 @@ public class PieceTable : MonoBehaviour
     public List<GameObject> m_pieces = new List<GameObject>();
     public List<Piece> m_availablePieces = new List<Piece>();
 
-    public bool HasPiece(Piece piece)
-    {
-        if (piece == null) return false;
-        string name = Utils.GetPrefabName(piece.gameObject);
-        foreach (var prefab in m_pieces)
-            if (prefab != null && Utils.GetPrefabName(prefab) == name) return true;
-        return false;
-    }
+    public bool HasPiece(Piece piece) => m_pieces.Exists(p => p != null && Utils.GetPrefabName(p) == Utils.GetPrefabName(piece.gameObject));
 
     public void UpdateAvailable(Player player)
     {
         m_availablePieces.Clear();
         foreach (var prefab in m_pieces)
-        {
-            var piece = prefab != null ? prefab.GetComponent<Piece>() : null;
-            if (piece != null && (player == null || player.IsPieceKnown(piece)) && !m_availablePieces.Contains(piece))
+            if (prefab != null && prefab.GetComponent<Piece>() is Piece piece && player.IsPieceKnown(piece) && !m_availablePieces.Contains(piece))
                 m_availablePieces.Add(piece);
-        }
     }
 }
 
 public class WearNTear : MonoBehaviour
 {
-    public enum MaterialType { Wood, Stone, Iron, HardWood, Marble, Ashstone, Ancient }
+    public enum MaterialType { Wood, Stone, HardWood }
     public MaterialType m_materialType;
 }
 
-public enum GlobalKeys { NoBuildCost, NoCraftCost, TeleportAll, NoMap, PlayerDamage, EnemyDamage, DeathKeepEquip }
+public enum GlobalKeys { NoBuildCost, NoCraftCost, TeleportAll }
 
-// The world's global keys.
 public class ZoneSystem : MonoBehaviour
 {
     public static ZoneSystem instance;
     private readonly HashSet<string> m_globalKeys = new HashSet<string>();
 
     private void Awake() => instance = this;
-    private void OnDestroy() { if (instance == this) instance = null; }
 
-    public bool GetGlobalKey(string name) => name != null && m_globalKeys.Contains(name.ToLowerInvariant());
-    public bool GetGlobalKey(GlobalKeys key) => GetGlobalKey(key.ToString());
-    public void SetGlobalKey(string name) { if (!string.IsNullOrEmpty(name)) m_globalKeys.Add(name.ToLowerInvariant()); }
-    public void SetGlobalKey(GlobalKeys key) => SetGlobalKey(key.ToString());
-    public void RemoveGlobalKey(string name) { if (name != null) m_globalKeys.Remove(name.ToLowerInvariant()); }
-    public void RemoveGlobalKey(GlobalKeys key) => RemoveGlobalKey(key.ToString());
-    public List<string> GetGlobalKeys() => new List<string>(m_globalKeys);
+    public bool GetGlobalKey(GlobalKeys key) => m_globalKeys.Contains(key.ToString().ToLowerInvariant());
+    public void SetGlobalKey(string name) => m_globalKeys.Add(name.ToLowerInvariant());
 }

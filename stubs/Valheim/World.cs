@@ -7,25 +7,27 @@ public static class GameWorld
     private static Transform s_prefabRoot;
 
     // Prefabs live under an inactive holder, as assets outside the running scene.
-    public static Transform PrefabRoot
+    private static Transform PrefabRoot
     {
         get
         {
             if (s_prefabRoot == null)
             {
-                var go = new GameObject("_Prefabs");
-                go.SetActive(false);
-                s_prefabRoot = go.transform;
+                s_prefabRoot = new GameObject("_Prefabs").transform;
+                s_prefabRoot.gameObject.SetActive(false);
             }
             return s_prefabRoot;
         }
     }
 
-    // Clears the game's static state (input, visibility flags, language, placeholders); call after Engine.Reset.
+    // Clears the game's static state; call after Engine.Reset.
     public static void ResetStatics()
     {
         s_prefabRoot = null;
         Player.m_localPlayer = null;
+        Game.instance = null; ZoneSystem.instance = null; ObjectDB.instance = null; ZNetScene.instance = null;
+        Hud.instance = null; MessageHud.instance = null; Minimap.instance = null; KeyHints.instance = null;
+        Menu.instance = null; TextViewer.instance = null; InventoryGui.instance = null;
         ZInput.ResetStatics();
         PlayerController.ResetStatics();
         UnifiedPopup.SetVisible(false);
@@ -35,41 +37,34 @@ public static class GameWorld
         GameUi.ResetStatics();
     }
 
-    // Game (with the player's profile), ZoneSystem (global keys) and ObjectDB.
-    public static void CreateSystems(long playerId = 1, string playerName = "Player")
+    // Game (with the player's id), ZoneSystem (global keys) and ObjectDB.
+    public static void CreateSystems(long playerId, string playerName)
     {
         var go = new GameObject("_GameMain");
-        var game = go.AddComponent<Game>();
-        game.m_playerProfile.m_playerID = playerId;
-        game.m_playerProfile.m_playerName = playerName;
+        go.AddComponent<Game>().m_playerProfile.m_playerID = playerId;
         go.AddComponent<ZoneSystem>();
         go.AddComponent<ObjectDB>();
     }
 
     // The prefab registry, woken with every prefab made so far (later ones register themselves).
-    public static ZNetScene CreateScene()
+    public static void CreateScene()
     {
         var go = new GameObject("_NetScene");
         go.SetActive(false);
         var scene = go.AddComponent<ZNetScene>();
         foreach (Transform prefab in PrefabRoot) scene.m_prefabs.Add(prefab.gameObject);
         go.SetActive(true);
-        return scene;
     }
 
     private static GameObject NewPrefab(string prefabName)
     {
         var go = new GameObject(prefabName);
         go.transform.SetParent(PrefabRoot, false);
+        if (ZNetScene.instance != null) ZNetScene.instance.m_prefabs.Add(go);
         return go;
     }
 
-    private static void Register(GameObject prefab)
-    {
-        if (ZNetScene.instance != null) ZNetScene.instance.AddPrefab(prefab);
-    }
-
-    public static ItemDrop CreateItem(string prefabName, string token, ItemDrop.ItemData.ItemType type, int maxStackSize = 1)
+    public static ItemDrop CreateItem(string prefabName, string token, ItemDrop.ItemData.ItemType type, int maxStackSize)
     {
         var go = NewPrefab(prefabName);
         var item = go.AddComponent<ItemDrop>();
@@ -78,16 +73,12 @@ public static class GameWorld
         shared.m_itemType = type;
         shared.m_maxStackSize = maxStackSize;
         shared.m_icons = new[] { GameUi.Placeholder(prefabName) };
-        item.m_itemData.m_dropPrefab = go;
-        if (ObjectDB.instance != null && !ObjectDB.instance.m_items.Contains(go)) ObjectDB.instance.m_items.Add(go);
-        Register(go);
         return item;
     }
 
-    public static Piece.Requirement Cost(ItemDrop item, int amount, int amountPerLevel = 1)
-        => new Piece.Requirement { m_resItem = item, m_amount = amount, m_amountPerLevel = amountPerLevel };
+    public static Piece.Requirement Cost(ItemDrop item, int amount) => new Piece.Requirement { m_resItem = item, m_amount = amount };
 
-    public static Piece CreatePiece(string prefabName, string token, Piece.PieceUsage usage, params Piece.Requirement[] cost)
+    public static Piece CreatePiece(string prefabName, string token, Piece.PieceUsage usage)
     {
         var go = NewPrefab(prefabName);
         go.AddComponent<ZNetView>();
@@ -95,23 +86,15 @@ public static class GameWorld
         piece.m_name = token;
         piece.m_usage = usage;
         piece.m_icon = GameUi.Placeholder(prefabName);
-        piece.m_resources = cost ?? new Piece.Requirement[0];
-        Register(go);
         return piece;
     }
 
-    public static WearNTear SetMaterial(Piece piece, WearNTear.MaterialType material)
-    {
-        var wear = piece.GetComponent<WearNTear>() ?? piece.gameObject.AddComponent<WearNTear>();
-        wear.m_materialType = material;
-        return wear;
-    }
+    public static void SetMaterial(Piece piece, WearNTear.MaterialType material) => piece.gameObject.AddComponent<WearNTear>().m_materialType = material;
 
-    // A crafting station prefab (also a piece, so a tool can build it).
+    // A crafting station prefab, also a piece so that a tool can build it.
     public static CraftingStation CreateStation(string prefabName, string token)
     {
-        var piece = CreatePiece(prefabName, token, Piece.PieceUsage.Crafting);
-        var station = piece.gameObject.AddComponent<CraftingStation>();
+        var station = CreatePiece(prefabName, token, Piece.PieceUsage.Crafting).gameObject.AddComponent<CraftingStation>();
         station.m_name = token;
         return station;
     }
@@ -119,27 +102,19 @@ public static class GameWorld
     // What a build tool offers; set it as the tool item's m_shared.m_buildPieces.
     public static PieceTable CreatePieceTable(string name, IEnumerable<Piece> pieces)
     {
-        var go = NewPrefab(name);
-        var table = go.AddComponent<PieceTable>();
+        var table = NewPrefab(name).AddComponent<PieceTable>();
         foreach (var piece in pieces) table.m_pieces.Add(piece.gameObject);
         return table;
     }
 
-    public static Recipe CreateRecipe(ItemDrop item, CraftingStation station, int amount = 1, params Piece.Requirement[] cost)
+    public static Recipe CreateRecipe(ItemDrop item, CraftingStation station, int amount, params Piece.Requirement[] cost)
     {
-        var recipe = new Recipe
-        {
-            name = "Recipe_" + item.name,
-            m_item = item,
-            m_craftingStation = station,
-            m_amount = amount,
-            m_resources = cost ?? new Piece.Requirement[0],
-        };
-        if (ObjectDB.instance != null) ObjectDB.instance.m_recipes.Add(recipe);
+        var recipe = new Recipe { name = "Recipe_" + item.name, m_item = item, m_craftingStation = station, m_amount = amount, m_resources = cost };
+        ObjectDB.instance.m_recipes.Add(recipe);
         return recipe;
     }
 
-    // A container standing in the world; the player points at it with Player.SetHoverObject(container.gameObject).
+    // A container standing in the world; the player points at it with Player.SetHoverObject.
     public static Container CreateContainer(string name, string token, int width, int height, Vector3 position)
     {
         var go = new GameObject(name);
@@ -153,21 +128,15 @@ public static class GameWorld
         return container;
     }
 
-    // A ward of another player.
-    public static PrivateArea CreateWard(string name, long ownerId, Vector3 position, float radius)
+    // Another player's ward.
+    public static void CreateWard(string name, long ownerId, Vector3 position, float radius)
     {
         var go = new GameObject(name);
         go.transform.position = position;
         var ward = go.AddComponent<PrivateArea>();
         ward.m_ownerId = ownerId;
         ward.m_radius = radius;
-        return ward;
     }
 
-    public static Player CreatePlayer(string name = "Player")
-    {
-        var player = new GameObject(name).AddComponent<Player>();
-        Player.m_localPlayer = player;
-        return player;
-    }
+    public static Player CreatePlayer(string name) => Player.m_localPlayer = new GameObject(name).AddComponent<Player>();
 }
