@@ -173,9 +173,10 @@ namespace GameHost
             Frames(1);
         }
 
+        // The pointer arrives a frame before the wheel turns, as under a player's hand.
         private void Scroll(Transform target, float delta)
         {
-            Input.mousePosition = UiText.Centre(target);
+            Hover(target);
             Input.mouseScrollDelta = new Vector2(0, delta);
             Frames(1);
         }
