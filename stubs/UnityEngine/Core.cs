@@ -18,8 +18,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string v) => m_Name = v ?? "";
-        public int GetInstanceID() => m_InstanceID;
-        public HideFlags hideFlags { get; set; }
         internal bool IsAlive => !m_Destroyed;
 
         private static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;
@@ -30,20 +28,11 @@ namespace UnityEngine
         public override int GetHashCode() => m_InstanceID;
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-        public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.QueueDestroy(obj, t); }
+        public static void Destroy(Object obj) { if (!IsNull(obj)) Engine.QueueDestroy(obj); }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent, worldPositionStays, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, null, true, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent, true, (position, rotation));
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null);
+        // Only the local placement under the new parent (worldPositionStays false) is used.
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Cloner.Instantiate(original, parent);
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
@@ -55,20 +44,13 @@ namespace UnityEngine
                 if (go is T g) result.Add(g);
                 foreach (var c in go.m_Components) if (c is T t && c.IsAlive) result.Add(t);
             }
-            if (sortMode == FindObjectsSortMode.InstanceID) result.Sort((a, b) => a.GetInstanceID().CompareTo(b.GetInstanceID()));
             return result.ToArray();
         }
-        public static T FindFirstObjectByType<T>() where T : Object { var a = FindObjectsByType<T>(FindObjectsSortMode.InstanceID); return a.Length > 0 ? a[0] : null; }
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None);
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FindObjectsSortMode { None }
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleRight = 5 }
     public enum FindObjectsInactive { Exclude, Include }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
 
     public sealed class GameObject : Object
     {
@@ -76,28 +58,20 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] components)
         {
             m_Name = name ?? "";
-            bool rect = Array.Exists(components ?? new Type[0], t => t == typeof(RectTransform));
-            AttachTransform(rect ? new RectTransform() : new Transform());
+            AttachTransform(Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform());
             Engine.AddRoot(m_Transform);
-            if (components != null) foreach (var t in components) if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
+            foreach (var t in components) if (t != typeof(RectTransform)) AddComponent(t);
         }
         internal GameObject(string name, Transform transform) { m_Name = name; AttachTransform(transform); }
 
         internal void AttachTransform(Transform t) { t.m_GameObject = this; m_Transform = t; m_Components.Insert(0, t); }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && ((object)m_Transform.m_Parent == null || m_Transform.m_Parent.m_GameObject.activeInHierarchy);
-        public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
-        public bool isStatic { get; set; }
 
         public void SetActive(bool value)
         {
@@ -115,8 +89,7 @@ namespace UnityEngine
             if (type == typeof(RectTransform)) { if (!(m_Transform is RectTransform)) ReplaceTransform(new RectTransform()); return m_Transform; }
             for (var t = type; t != null && t != typeof(Component); t = t.BaseType)
                 foreach (RequireComponent req in t.GetCustomAttributes(typeof(RequireComponent), false))
-                    foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                        if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+                    if (GetComponent(req.m_Type) == null) AddComponent(req.m_Type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
@@ -142,23 +115,13 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t && c.IsAlive) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c) && c.IsAlive) return c; return null; }
-        public Component GetComponent(string type) { foreach (var c in m_Components) if (c.GetType().Name == type && c.IsAlive) return c; return null; }
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
-        public void GetComponents<T>(List<T> results) { results.Clear(); foreach (var c in m_Components) if (c is T t && c.IsAlive) results.Add(t); }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive)
+        public T[] GetComponents<T>() { var l = new List<T>(); foreach (var c in m_Components) if (c is T t && c.IsAlive) l.Add(t); return l.ToArray(); }
+        public T GetComponentInParent<T>()
         {
             for (var t = m_Transform; (object)t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy) { var c = t.m_GameObject.GetComponent<T>(); if (c != null) return c; }
+                if (t.m_GameObject.activeInHierarchy) { var c = t.m_GameObject.GetComponent<T>(); if (c != null) return c; }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var t = m_Transform; (object)t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy) foreach (var c in t.m_GameObject.m_Components) if (c is T x && c.IsAlive) l.Add(x);
-            return l.ToArray();
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -174,9 +137,7 @@ namespace UnityEngine
             }
             return default;
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); GetComponentsInChildren(includeInactive, l); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -187,13 +148,6 @@ namespace UnityEngine
             foreach (var c in t.m_GameObject.m_Components) if (c is T x && c.IsAlive) results.Add(x);
             foreach (var ch in t.m_Children) if (includeInactive || ch.m_GameObject.m_ActiveSelf) Collect(ch, includeInactive, results);
         }
-
-        public static GameObject Find(string name)
-        {
-            foreach (var go in Engine.AllGameObjects()) if (go.name == name && go.activeInHierarchy) return go;
-            return null;
-        }
-        public void SendMessage(string method) => Engine.SendMessageTo(this, method);
     }
 
     public class Component : Object
@@ -203,29 +157,18 @@ namespace UnityEngine
         public Transform transform => m_GameObject?.m_Transform;
         internal override string GetName() => (object)m_GameObject != null ? m_GameObject.m_Name : m_Name;
         internal override void SetName(string v) { if ((object)m_GameObject != null) m_GameObject.m_Name = v ?? ""; else m_Name = v ?? ""; }
-        public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
-        public bool CompareTag(string t) => m_GameObject.CompareTag(t);
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-        public void SendMessage(string method) => m_GameObject.SendMessage(method);
 
         // Engine-side hooks (not Unity messages): run before the matching message.
-        internal virtual void EngineAwake() { }
         internal virtual void EngineEnable() { }
         internal virtual void EngineDisable() { }
-        internal virtual void EngineDestroy() { }
         internal virtual void EngineUpdate() { }
         internal virtual void EngineLateUpdate() { }
     }
@@ -238,18 +181,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy && !m_Destroyed;
     }
 
-    public class MonoBehaviour : Behaviour
-    {
-        public bool useGUILayout { get; set; } = true;
-        public static void print(object message) => Debug.Log(message);
-        public void Invoke(string methodName, float time) => Engine.SendMessageTo(gameObject, methodName, this);
-    }
-
-    public class ScriptableObject : Object
-    {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
-        public static ScriptableObject CreateInstance(Type t) => (ScriptableObject)Activator.CreateInstance(t, true);
-    }
+    public class MonoBehaviour : Behaviour { }
 
     public class Transform : Component, IEnumerable
     {
@@ -261,8 +193,7 @@ namespace UnityEngine
 
         protected internal Transform() { }
 
-        public Transform parent { get => m_Parent; set => SetParent(value, true); }
-        public Transform root { get { var t = this; while ((object)t.m_Parent != null) t = t.m_Parent; return t; } }
+        public Transform parent => m_Parent;
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() { for (int i = 0; i < m_Children.Count; i++) yield return m_Children[i]; }
@@ -271,9 +202,6 @@ namespace UnityEngine
         public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => Vector3.zero; set => m_LocalRotation = Quaternion.Euler(value); }
-        public Quaternion rotation { get => (object)m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; set => m_LocalRotation = value; }
-        public Vector3 eulerAngles { get => Vector3.zero; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale { get { if (IsScreenSpaceRoot) return Vector3.one; var s = m_LocalScale; return (object)m_Parent == null ? s : Vector3.Scale(m_Parent.lossyScale, s); } }
 
         // A root screen-space canvas sits on the screen: its centre at (960, 540), unit scale.
@@ -291,7 +219,6 @@ namespace UnityEngine
             var local = localPosition + Vector3.Scale(m_LocalScale, p);
             return (object)m_Parent == null ? local : m_Parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 w)
         {
             if (IsScreenSpaceRoot) return w - ScreenCentre;
@@ -299,9 +226,6 @@ namespace UnityEngine
             var d = p - localPosition;
             return new Vector3(d.x / m_LocalScale.x, d.y / m_LocalScale.y, m_LocalScale.z == 0 ? 0 : d.z / m_LocalScale.z);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => Vector3.Scale(lossyScale, v);
-        public Vector3 TransformDirection(Vector3 v) => v;
 
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -346,75 +270,31 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
     }
 
     [AttributeUsage(AttributeTargets.Field, Inherited = true)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeReference : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } public AddComponentMenu(string menu, int order) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { } }
-    [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal Type m_Type0, m_Type1, m_Type2;
-        public RequireComponent(Type t) { m_Type0 = t; }
-        public RequireComponent(Type t, Type t2) { m_Type0 = t; m_Type1 = t2; }
-        public RequireComponent(Type t, Type t2, Type t3) { m_Type0 = t; m_Type1 = t2; m_Type2 = t3; }
+        internal Type m_Type;
+        public RequireComponent(Type t) { m_Type = t; }
     }
 
     public static class Debug
     {
-        public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
     }
 
     public static class Time
     {
-        public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 
     public static class Screen
     {
         public const int width = 1920, height = 1080;
-        public static float dpi => 96f;
-    }
-
-    public static class Application
-    {
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool isBatchMode => true;
-        public static string version => "1.0";
-        public static string productName => "Game";
-        public static int targetFrameRate { get; set; } = 50;
-        public static string persistentDataPath => System.IO.Path.GetTempPath();
-        public static void Quit() { }
     }
 
     internal sealed class RefEq : IEqualityComparer<object>
@@ -431,7 +311,7 @@ namespace UnityEngine
         internal static readonly List<Transform> s_Roots = new List<Transform>();
         private static readonly HashSet<Object> s_Objects = new HashSet<Object>(RefEq.Instance);
         private static readonly List<Behaviour> s_Behaviours = new List<Behaviour>();
-        private static readonly List<(Object obj, float due)> s_PendingDestroy = new List<(Object, float)>();
+        private static readonly List<Object> s_PendingDestroy = new List<Object>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
 
         public static IReadOnlyList<Transform> RootTransforms => s_Roots;
@@ -454,8 +334,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.frameCount++;
-            Time.unscaledTime += FrameStep; Time.unscaledDeltaTime = FrameStep;
-            Time.time += FrameStep * Time.timeScale; Time.deltaTime = FrameStep * Time.timeScale;
+            Time.unscaledTime += FrameStep;
             var es = EventSystems.EventSystem.current;
             if (es != null && es.isActiveAndEnabled) Guard(es.Process);
             var snapshot = s_Behaviours.ToArray();
@@ -473,7 +352,7 @@ namespace UnityEngine
                 Send(b, "LateUpdate");
             }
             Guard(UI.LayoutPass.RunAll);
-            ProcessDestroys(false);
+            ProcessDestroys();
             Input.EndFrame();
         }
 
@@ -483,9 +362,8 @@ namespace UnityEngine
             foreach (var r in s_Roots.ToArray()) if (r.IsAlive) DestroyNow(r.m_GameObject);
             foreach (var o in s_Objects) o.m_Destroyed = true;
             s_Objects.Clear(); s_Roots.Clear(); s_Behaviours.Clear(); s_PendingDestroy.Clear();
-            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
+            Time.unscaledTime = 0; Time.frameCount = 0;
             EventSystems.EventSystem.ResetStatics();
-            Camera.main = null;
             UI.LayoutPass.ResetStatics();
             Input.Clear();
         }
@@ -512,20 +390,12 @@ namespace UnityEngine
             try { m.Invoke(c, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
-        internal static void SendMessageTo(GameObject go, string message, Component only = null)
-        {
-            foreach (var c in go.m_Components.ToArray()) if (only == null || c == only) Send(c, message);
-        }
 
         internal static void ActivateComponent(Component c)
         {
-            if (c is Behaviour b && !b.m_Awoken && !b.m_Destroyed)
-            {
-                b.m_Awoken = true;
-                Guard(b.EngineAwake);
-                Send(b, "Awake");
-            }
-            if (c is Behaviour b2) RefreshEnabled(b2);
+            if (!(c is Behaviour b)) return;
+            if (!b.m_Awoken && !b.m_Destroyed) { b.m_Awoken = true; Send(b, "Awake"); }
+            RefreshEnabled(b);
         }
         internal static void RefreshEnabled(Behaviour b)
         {
@@ -551,15 +421,15 @@ namespace UnityEngine
             foreach (var ch in go.m_Transform.m_Children.ToArray()) if (ch.m_GameObject.m_ActiveSelf) DeactivateTree(ch.m_GameObject);
         }
 
-        internal static void QueueDestroy(Object o, float delay) => s_PendingDestroy.Add((o, Time.time + delay));
-        internal static void ProcessDestroys(bool all)
+        // Destroy's objects go at the end of the frame (and those their OnDestroy destroys, in further rounds).
+        internal static void QueueDestroy(Object o) => s_PendingDestroy.Add(o);
+        private static void ProcessDestroys()
         {
-            for (int guard = 0; guard < 100; guard++)
+            for (int guard = 0; guard < 100 && s_PendingDestroy.Count > 0; guard++)
             {
-                var due = s_PendingDestroy.FindAll(p => all || p.due <= Time.time + 1e-4f);
-                if (due.Count == 0) return;
-                s_PendingDestroy.RemoveAll(p => all || p.due <= Time.time + 1e-4f);
-                foreach (var p in due) if (p.obj.IsAlive) DestroyNow(p.obj);
+                var due = s_PendingDestroy.ToArray();
+                s_PendingDestroy.Clear();
+                foreach (var o in due) if (o.IsAlive) DestroyNow(o);
             }
         }
 
@@ -582,13 +452,13 @@ namespace UnityEngine
         private static void RefreshDestroyed(Behaviour b)
         {
             if (b.m_EnableCalled) { b.m_EnableCalled = false; Guard(b.EngineDisable); Send(b, "OnDisable"); }
-            if (b.m_Awoken) { Guard(b.EngineDestroy); Send(b, "OnDestroy"); }
+            if (b.m_Awoken) Send(b, "OnDestroy");
         }
         private static void DestroyGameObject(GameObject go)
         {
             if (go.m_Destroyed) return;
             DisableForDestroy(go);
-            DestroyTree(go);
+            if (!go.m_Destroyed) { SendDestroy(go); MarkDestroyed(go); }
             var t = go.m_Transform;
             if ((object)t.m_Parent != null) RemoveRef(t.m_Parent.m_Children, t); else RemoveRef(s_Roots, t);
         }
@@ -598,16 +468,10 @@ namespace UnityEngine
                 if (c is Behaviour b && b.m_EnableCalled) { b.m_EnableCalled = false; Guard(b.EngineDisable); Send(b, "OnDisable"); }
             foreach (var ch in go.m_Transform.m_Children.ToArray()) DisableForDestroy(ch.m_GameObject);
         }
-        private static void DestroyTree(GameObject go)
-        {
-            if (go.m_Destroyed) return;
-            SendDestroy(go);
-            MarkDestroyed(go);
-        }
         private static void SendDestroy(GameObject go)
         {
             foreach (var c in go.m_Components.ToArray())
-                if (c is Behaviour b && b.m_Awoken && !b.m_Destroyed) { b.m_Awoken = false; Guard(b.EngineDestroy); Send(b, "OnDestroy"); }
+                if (c is Behaviour b && b.m_Awoken && !b.m_Destroyed) { b.m_Awoken = false; Send(b, "OnDestroy"); }
             foreach (var ch in go.m_Transform.m_Children.ToArray()) SendDestroy(ch.m_GameObject);
         }
         private static void MarkDestroyed(GameObject go)

@@ -6,8 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -17,15 +15,12 @@ namespace UnityEngine.Events
         protected void RemoveCall(Delegate d) { int i = m_Calls.FindLastIndex(x => x.Equals(d)); if (i >= 0) m_Calls.RemoveAt(i); }
         protected Delegate[] Calls => m_Calls.ToArray();
         public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetPersistentEventCount() => 0;
-        internal int ListenerCount => m_Calls.Count;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => AddCall(call);
-        public void RemoveListener(UnityAction call) => RemoveCall(call);
         public void Invoke() { foreach (UnityAction a in Calls) a(); }
     }
 
@@ -35,13 +30,5 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => AddCall(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveCall(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Calls) a(arg0); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddCall(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveCall(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> a in Calls) a(arg0, arg1); }
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine.UI
 {
     public interface ILayoutElement
     {
-        void CalculateLayoutInputHorizontal();
-        void CalculateLayoutInputVertical();
         float minWidth { get; }
         float preferredWidth { get; }
         float flexibleWidth { get; }
@@ -18,7 +16,6 @@ namespace UnityEngine.UI
         int layoutPriority { get; }
     }
     public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
-    public interface ILayoutGroup : ILayoutController { }
     public interface ILayoutSelfController : ILayoutController { }
     public interface ILayoutIgnorer { bool ignoreLayout { get; } }
 
@@ -26,22 +23,19 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
     {
         [SerializeField] private bool m_IgnoreLayout;
-        [SerializeField] private float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1, m_FlexibleHeight = -1;
-        [SerializeField] private int m_LayoutPriority = 1;
-        public virtual bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
-        public virtual float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
-        public virtual float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
-        public virtual float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
-        public virtual float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
-        public virtual float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
-        public virtual float flexibleHeight { get => m_FlexibleHeight; set => m_FlexibleHeight = value; }
-        public virtual int layoutPriority { get => m_LayoutPriority; set => m_LayoutPriority = value; }
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
+        [SerializeField] private float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1;
+        public bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
+        public float minWidth { get => m_MinWidth; set => m_MinWidth = value; }
+        public float minHeight { get => m_MinHeight; set => m_MinHeight = value; }
+        public float preferredWidth { get => m_PreferredWidth; set => m_PreferredWidth = value; }
+        public float preferredHeight { get => m_PreferredHeight; set => m_PreferredHeight = value; }
+        public float flexibleWidth { get => m_FlexibleWidth; set => m_FlexibleWidth = value; }
+        public float flexibleHeight => -1;
+        public int layoutPriority => 1;
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
+    public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutController
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
         [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
@@ -70,15 +64,13 @@ namespace UnityEngine.UI
         // (min, preferred, flexible) along an axis, cached within a layout pass.
         internal abstract (float min, float pref, float flex) Calc(int axis);
         private (float, float, float) Sizes(int axis) => LayoutPass.Cached(this, axis, () => Calc(axis));
-        public virtual void CalculateLayoutInputHorizontal() { }
-        public virtual void CalculateLayoutInputVertical() { }
-        public virtual float minWidth => Sizes(0).Item1;
-        public virtual float preferredWidth => Sizes(0).Item2;
-        public virtual float flexibleWidth => Sizes(0).Item3;
-        public virtual float minHeight => Sizes(1).Item1;
-        public virtual float preferredHeight => Sizes(1).Item2;
-        public virtual float flexibleHeight => Sizes(1).Item3;
-        public virtual int layoutPriority => 0;
+        public float minWidth => Sizes(0).Item1;
+        public float preferredWidth => Sizes(0).Item2;
+        public float flexibleWidth => Sizes(0).Item3;
+        public float minHeight => Sizes(1).Item1;
+        public float preferredHeight => Sizes(1).Item2;
+        public float flexibleHeight => Sizes(1).Item3;
+        public int layoutPriority => 0;
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
 
@@ -86,8 +78,7 @@ namespace UnityEngine.UI
         {
             float required = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
             float surplus = rectTransform.rect.size[axis] - required;
-            float alignment = axis == 0 ? ((int)m_ChildAlignment % 3) * 0.5f : ((int)m_ChildAlignment / 3) * 0.5f;
-            return (axis == 0 ? padding.left : padding.top) + surplus * alignment;
+            return (axis == 0 ? padding.left : padding.top) + surplus * GetAlignmentOnAxis(axis);
         }
         protected float GetAlignmentOnAxis(int axis) => axis == 0 ? ((int)m_ChildAlignment % 3) * 0.5f : ((int)m_ChildAlignment / 3) * 0.5f;
 
@@ -96,7 +87,6 @@ namespace UnityEngine.UI
         protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size) => SetChildAlongAxis(rect, axis, pos, size, true);
         private static void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size, bool setSize)
         {
-            if (rect == null) return;
             rect.anchorMin = Vector2.up; rect.anchorMax = Vector2.up;
             if (setSize) { var sd = rect.sizeDelta; sd[axis] = size; rect.sizeDelta = sd; }
             var ap = rect.anchoredPosition;
@@ -110,24 +100,18 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Spacing;
         [SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
         [SerializeField] protected bool m_ChildControlWidth = true, m_ChildControlHeight = true;
-        [SerializeField] protected bool m_ChildScaleWidth, m_ChildScaleHeight, m_ReverseArrangement;
         public float spacing { get => m_Spacing; set => m_Spacing = value; }
         public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => m_ChildForceExpandWidth = value; }
         public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => m_ChildForceExpandHeight = value; }
         public bool childControlWidth { get => m_ChildControlWidth; set => m_ChildControlWidth = value; }
         public bool childControlHeight { get => m_ChildControlHeight; set => m_ChildControlHeight = value; }
-        public bool childScaleWidth { get => m_ChildScaleWidth; set => m_ChildScaleWidth = value; }
-        public bool childScaleHeight { get => m_ChildScaleHeight; set => m_ChildScaleHeight = value; }
-        public bool reverseArrangement { get => m_ReverseArrangement; set => m_ReverseArrangement = value; }
         internal abstract bool IsVertical { get; }
 
-        private void ChildSizes(RectTransform child, int axis, bool control, bool forceExpand, out float min, out float pref, out float flex)
+        private static void ChildSizes(RectTransform child, int axis, bool control, bool forceExpand, out float min, out float pref, out float flex)
         {
             if (!control) { min = child.sizeDelta[axis]; pref = min; flex = 0; }
             else { min = LayoutUtility.GetMinSize(child, axis); pref = LayoutUtility.GetPreferredSize(child, axis); flex = LayoutUtility.GetFlexibleSize(child, axis); }
             if (forceExpand) flex = Math.Max(flex, 1);
-            bool scale = axis == 0 ? m_ChildScaleWidth : m_ChildScaleHeight;
-            if (scale) { float s = child.localScale[axis]; min *= s; pref *= s; flex *= s; }
         }
 
         internal override (float min, float pref, float flex) Calc(int axis)
@@ -154,10 +138,8 @@ namespace UnityEngine.UI
             bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
             bool expand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
             float alignment = GetAlignmentOnAxis(axis);
-            bool other = IsVertical ^ (axis == 1);
             var children = rectChildren;
-            if (m_ReverseArrangement) children.Reverse();
-            if (other)
+            if (IsVertical ^ (axis == 1))
             {
                 float inner = size - (axis == 0 ? padding.horizontal : padding.vertical);
                 foreach (var child in children)
@@ -196,82 +178,43 @@ namespace UnityEngine.UI
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { internal override bool IsVertical => false; }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { internal override bool IsVertical => true; }
 
+    // Cells fill rows from the upper left, as many a row as the width takes.
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-        public enum Axis { Horizontal, Vertical }
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-        [SerializeField] private Corner m_StartCorner;
-        [SerializeField] private Axis m_StartAxis;
         [SerializeField] private Vector2 m_CellSize = new Vector2(100, 100);
         [SerializeField] private Vector2 m_Spacing;
-        [SerializeField] private Constraint m_Constraint;
-        [SerializeField] private int m_ConstraintCount = 2;
-        public Corner startCorner { get => m_StartCorner; set => m_StartCorner = value; }
-        public Axis startAxis { get => m_StartAxis; set => m_StartAxis = value; }
         public Vector2 cellSize { get => m_CellSize; set => m_CellSize = value; }
         public Vector2 spacing { get => m_Spacing; set => m_Spacing = value; }
-        public Constraint constraint { get => m_Constraint; set => m_Constraint = value; }
-        public int constraintCount { get => m_ConstraintCount; set => m_ConstraintCount = Math.Max(1, value); }
+
+        private int Columns(float width) => Math.Max(1, Mathf.FloorToInt((width - padding.horizontal + m_Spacing.x + 0.001f) / (m_CellSize.x + m_Spacing.x)));
 
         internal override (float min, float pref, float flex) Calc(int axis)
         {
             int n = rectChildren.Count;
             if (axis == 0)
-            {
-                int minCols, prefCols;
-                if (m_Constraint == Constraint.FixedColumnCount) minCols = prefCols = m_ConstraintCount;
-                else if (m_Constraint == Constraint.FixedRowCount) minCols = prefCols = Mathf.CeilToInt(n / (float)m_ConstraintCount - 0.001f);
-                else { minCols = 1; prefCols = Mathf.CeilToInt(Mathf.Sqrt(n)); }
-                return (padding.horizontal + (m_CellSize.x + m_Spacing.x) * minCols - m_Spacing.x,
-                        padding.horizontal + (m_CellSize.x + m_Spacing.x) * prefCols - m_Spacing.x, -1);
-            }
-            int rows;
-            if (m_Constraint == Constraint.FixedColumnCount) rows = Mathf.CeilToInt(n / (float)m_ConstraintCount - 0.001f);
-            else if (m_Constraint == Constraint.FixedRowCount) rows = m_ConstraintCount;
-            else
-            {
-                float width = rectTransform.rect.size.x;
-                int cols = Math.Max(1, Mathf.FloorToInt((width - padding.horizontal + m_Spacing.x + 0.001f) / (m_CellSize.x + m_Spacing.x)));
-                rows = Mathf.CeilToInt(n / (float)cols);
-            }
-            float h = padding.vertical + (m_CellSize.y + m_Spacing.y) * rows - m_Spacing.y;
+                return (padding.horizontal + (m_CellSize.x + m_Spacing.x) - m_Spacing.x, padding.horizontal + (m_CellSize.x + m_Spacing.x) * Mathf.CeilToInt(Mathf.Sqrt(n)) - m_Spacing.x, -1);
+            float h = padding.vertical + (m_CellSize.y + m_Spacing.y) * Mathf.CeilToInt(n / (float)Columns(rectTransform.rect.size.x)) - m_Spacing.y;
             return (h, h, -1);
         }
 
-        public override void SetLayoutHorizontal() => SetCellsAlongAxis(0);
-        public override void SetLayoutVertical() => SetCellsAlongAxis(1);
-        private void SetCellsAlongAxis(int axis)
+        public override void SetLayoutHorizontal()
+        {
+            foreach (var c in rectChildren) { c.anchorMin = Vector2.up; c.anchorMax = Vector2.up; c.sizeDelta = m_CellSize; }
+        }
+        public override void SetLayoutVertical()
         {
             var children = rectChildren;
-            if (axis == 0)
-            {
-                foreach (var c in children) { c.anchorMin = Vector2.up; c.anchorMax = Vector2.up; c.sizeDelta = m_CellSize; }
-                return;
-            }
             var size = rectTransform.rect.size;
-            int n = children.Count, cellsX, cellsY;
-            if (m_Constraint == Constraint.FixedColumnCount) { cellsX = m_ConstraintCount; cellsY = n > cellsX ? n / cellsX + (n % cellsX > 0 ? 1 : 0) : 1; }
-            else if (m_Constraint == Constraint.FixedRowCount) { cellsY = m_ConstraintCount; cellsX = n > cellsY ? n / cellsY + (n % cellsY > 0 ? 1 : 0) : 1; }
-            else
-            {
-                cellsX = m_CellSize.x + m_Spacing.x <= 0 ? int.MaxValue : Math.Max(1, Mathf.FloorToInt((size.x - padding.horizontal + m_Spacing.x + 0.001f) / (m_CellSize.x + m_Spacing.x)));
-                cellsY = m_CellSize.y + m_Spacing.y <= 0 ? int.MaxValue : Math.Max(1, Mathf.FloorToInt((size.y - padding.vertical + m_Spacing.y + 0.001f) / (m_CellSize.y + m_Spacing.y)));
-            }
-            int cornerX = (int)m_StartCorner % 2, cornerY = (int)m_StartCorner / 2;
-            int perMain, actualX, actualY;
-            if (m_StartAxis == Axis.Horizontal) { perMain = cellsX; actualX = Mathf.Clamp(cellsX, 1, Math.Max(1, n)); actualY = Mathf.Clamp(cellsY, 1, Math.Max(1, Mathf.CeilToInt(n / (float)perMain))); }
-            else { perMain = cellsY; actualY = Mathf.Clamp(cellsY, 1, Math.Max(1, n)); actualX = Mathf.Clamp(cellsX, 1, Math.Max(1, Mathf.CeilToInt(n / (float)perMain))); }
-            var required = new Vector2(actualX * m_CellSize.x + (actualX - 1) * m_Spacing.x, actualY * m_CellSize.y + (actualY - 1) * m_Spacing.y);
-            var start = new Vector2(GetStartOffset(0, required.x), GetStartOffset(1, required.y));
+            int n = children.Count;
+            int cellsX = m_CellSize.x + m_Spacing.x <= 0 ? int.MaxValue : Columns(size.x);
+            int cellsY = m_CellSize.y + m_Spacing.y <= 0 ? int.MaxValue : Math.Max(1, Mathf.FloorToInt((size.y - padding.vertical + m_Spacing.y + 0.001f) / (m_CellSize.y + m_Spacing.y)));
+            int actualX = Mathf.Clamp(cellsX, 1, Math.Max(1, n)), actualY = Mathf.Clamp(cellsY, 1, Math.Max(1, Mathf.CeilToInt(n / (float)cellsX)));
+            float startX = GetStartOffset(0, actualX * m_CellSize.x + (actualX - 1) * m_Spacing.x);
+            float startY = GetStartOffset(1, actualY * m_CellSize.y + (actualY - 1) * m_Spacing.y);
             for (int i = 0; i < n; i++)
             {
-                int px = m_StartAxis == Axis.Horizontal ? i % perMain : i / perMain;
-                int py = m_StartAxis == Axis.Horizontal ? i / perMain : i % perMain;
-                if (cornerX == 1) px = actualX - 1 - px;
-                if (cornerY == 1) py = actualY - 1 - py;
-                SetChildAlongAxis(children[i], 0, start.x + (m_CellSize.x + m_Spacing.x) * px, m_CellSize.x);
-                SetChildAlongAxis(children[i], 1, start.y + (m_CellSize.y + m_Spacing.y) * py, m_CellSize.y);
+                SetChildAlongAxis(children[i], 0, startX + (m_CellSize.x + m_Spacing.x) * (i % cellsX), m_CellSize.x);
+                SetChildAlongAxis(children[i], 1, startY + (m_CellSize.y + m_Spacing.y) * (i / cellsX), m_CellSize.y);
             }
         }
     }
@@ -279,7 +222,7 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { Unconstrained, PreferredSize = 2 }
         [SerializeField] private FitMode m_HorizontalFit, m_VerticalFit;
         public FitMode horizontalFit { get => m_HorizontalFit; set => m_HorizontalFit = value; }
         public FitMode verticalFit { get => m_VerticalFit; set => m_VerticalFit = value; }
@@ -289,28 +232,21 @@ namespace UnityEngine.UI
         {
             if (mode == FitMode.Unconstrained) return;
             var rt = (RectTransform)transform;
-            float size = mode == FitMode.MinSize ? LayoutUtility.GetMinSize(rt, axis) : LayoutUtility.GetPreferredSize(rt, axis);
-            rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
+            rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, LayoutUtility.GetPreferredSize(rt, axis));
         }
     }
 
     public static class LayoutUtility
     {
-        public static float GetMinSize(RectTransform rect, int axis) => axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect);
-        public static float GetPreferredSize(RectTransform rect, int axis) => axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect);
-        public static float GetFlexibleSize(RectTransform rect, int axis) => axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect);
-        public static float GetMinWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.minWidth, 0);
-        public static float GetMinHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.minHeight, 0);
-        public static float GetPreferredWidth(RectTransform rect) => Math.Max(GetLayoutProperty(rect, e => e.minWidth, 0), GetLayoutProperty(rect, e => e.preferredWidth, 0));
-        public static float GetPreferredHeight(RectTransform rect) => Math.Max(GetLayoutProperty(rect, e => e.minHeight, 0), GetLayoutProperty(rect, e => e.preferredHeight, 0));
-        public static float GetFlexibleWidth(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleWidth, 0);
-        public static float GetFlexibleHeight(RectTransform rect) => GetLayoutProperty(rect, e => e.flexibleHeight, 0);
-        public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue) => GetLayoutProperty(rect, property, defaultValue, out _);
-        public static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue, out ILayoutElement source)
+        public static float GetMinSize(RectTransform rect, int axis) => GetLayoutProperty(rect, e => axis == 0 ? e.minWidth : e.minHeight);
+        public static float GetPreferredSize(RectTransform rect, int axis) => Math.Max(GetMinSize(rect, axis), GetLayoutProperty(rect, e => axis == 0 ? e.preferredWidth : e.preferredHeight));
+        public static float GetFlexibleSize(RectTransform rect, int axis) => GetLayoutProperty(rect, e => axis == 0 ? e.flexibleWidth : e.flexibleHeight);
+        public static float GetPreferredWidth(RectTransform rect) => GetPreferredSize(rect, 0);
+        // The value of the highest-priority layout element that sets it (the largest among equals), else 0.
+        private static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property)
         {
-            source = null;
             if (rect == null) return 0;
-            float best = defaultValue; int bestPriority = int.MinValue;
+            float best = 0; int bestPriority = int.MinValue;
             using (LayoutPass.Scope())
                 foreach (var e in rect.gameObject.GetComponents<ILayoutElement>())
                 {
@@ -319,8 +255,8 @@ namespace UnityEngine.UI
                     if (priority < bestPriority) continue;
                     float v = property(e);
                     if (v < 0) continue;
-                    if (priority > bestPriority) { best = v; bestPriority = priority; source = e; }
-                    else if (v > best) { best = v; source = e; }
+                    if (priority > bestPriority) { best = v; bestPriority = priority; }
+                    else if (v > best) best = v;
                 }
             return best;
         }

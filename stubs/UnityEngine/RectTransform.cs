@@ -1,14 +1,11 @@
-// Stand-in for Unity's RectTransform geometry, RectTransformUtility, Canvas, CanvasGroup, CanvasRenderer and Camera.
-using System.Collections.Generic;
-
+// Stand-in for Unity's RectTransform geometry, RectTransformUtility, Canvas, CanvasGroup and Camera (screen-space overlay only).
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
-        public enum Edge { Left, Right, Top, Bottom }
 
         [SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         [SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -34,7 +31,7 @@ namespace UnityEngine
             get
             {
                 var c = m_GameObject?.GetComponent<Canvas>();
-                return c != null && c.renderMode != RenderMode.WorldSpace && c.isRootCanvas ? c : null;
+                return c != null && c.isRootCanvas ? c : null;
             }
         }
         internal override bool IsScreenSpaceRoot => ScreenCanvas != null;
@@ -98,19 +95,6 @@ namespace UnityEngine
             m_SizeDelta = sd;
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool end = edge == Edge.Top || edge == Edge.Right;
-            float a = end ? 1 : 0;
-            var amin = m_AnchorMin; amin[axis] = a; m_AnchorMin = amin;
-            var amax = m_AnchorMax; amax[axis] = a; m_AnchorMax = amax;
-            var sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
-            var ap = m_AnchoredPosition;
-            ap[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
-            m_AnchoredPosition = ap;
-        }
-
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -125,53 +109,30 @@ namespace UnityEngine
             GetLocalCorners(corners);
             for (int i = 0; i < 4; i++) corners[i] = TransformPoint(corners[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
     }
 
+    // Screen points are overlay canvas points: the camera is always null here.
     public static class RectTransformUtility
     {
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            if (rect == null) return false;
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
-        }
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) =>
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var local) && rect.rect.Contains(local);
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => worldPoint;
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {
             localPoint = Vector2.zero;
             if (rect == null) return false;
-            var world = cam == null ? new Vector3(screenPoint.x, screenPoint.y, 0) : cam.ScreenToWorldPoint(screenPoint);
-            var l = rect.InverseTransformPoint(world);
+            var l = rect.InverseTransformPoint(screenPoint);
             if (float.IsNaN(l.x) || float.IsNaN(l.y)) return false;
-            localPoint = new Vector2(l.x, l.y);
+            localPoint = l;
             return true;
-        }
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = cam == null ? new Vector3(screenPoint.x, screenPoint.y, 0) : cam.ScreenToWorldPoint(screenPoint);
-            return rect != null;
         }
     }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        [SerializeField] private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
-        [SerializeField] private Camera m_Camera;
-        [SerializeField] private int m_SortingOrder;
-        [SerializeField] private bool m_OverrideSorting;
-        [SerializeField] private bool m_PixelPerfect;
-        [SerializeField] private float m_PlaneDistance = 100;
-        public RenderMode renderMode { get => m_RenderMode; set => m_RenderMode = value; }
-        public Camera worldCamera { get => m_Camera; set => m_Camera = value; }
-        public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public bool overrideSorting { get => m_OverrideSorting; set => m_OverrideSorting = value; }
-        public bool pixelPerfect { get => m_PixelPerfect; set => m_PixelPerfect = value; }
-        public float planeDistance { get => m_PlaneDistance; set => m_PlaneDistance = value; }
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
+        public RenderMode renderMode { get; set; }
+        public Camera worldCamera => null;
         public bool isRootCanvas => ParentCanvas == null;
         internal Canvas ParentCanvas
         {
@@ -182,36 +143,16 @@ namespace UnityEngine
             }
         }
         public Canvas rootCanvas { get { var c = this; for (var p = ParentCanvas; p != null; p = p.ParentCanvas) c = p; return c; } }
-        public Rect pixelRect => new Rect(0, 0, Screen.width, Screen.height);
         public static void ForceUpdateCanvases() => UI.LayoutPass.RunAll();
     }
 
     public sealed class CanvasGroup : Behaviour
     {
-        [SerializeField] private float m_Alpha = 1f;
-        [SerializeField] private bool m_Interactable = true, m_BlocksRaycasts = true, m_IgnoreParentGroups;
-        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
+        [SerializeField] private bool m_Interactable = true, m_BlocksRaycasts = true;
+        public float alpha => 1f;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
-        public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
     }
 
-    public sealed class CanvasRenderer : Component
-    {
-        public bool cull { get; set; }
-        public void SetAlpha(float a) { }
-        public float GetAlpha() => 1f;
-    }
-
-    public class Camera : Behaviour
-    {
-        public static Camera main { get; set; }
-        public bool orthographic { get; set; } = true;
-        public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
-        public Vector3 WorldToScreenPoint(Vector3 p) => p;
-        public Vector3 ScreenToWorldPoint(Vector3 p) => p;
-    }
+    public class Camera : Behaviour { }
 }
