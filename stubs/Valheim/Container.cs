@@ -51,10 +51,12 @@ public class PrivateArea : MonoBehaviour
     {
         foreach (var area in Object.FindObjectsByType<PrivateArea>(FindObjectsSortMode.None))
         {
-            if (area.m_ownerId == Game.PlayerID() || Vector3.Distance(point, area.transform.position) > area.m_radius + radius) continue;
+            if (area.m_ownerId == Game.PlayerID() || Distance(point, area.transform.position) > area.m_radius + radius) continue;
             if (flash) Player.m_localPlayer.Message(MessageHud.MessageType.Center, "Private area");
             return false;
         }
         return true;
     }
+
+    private static float Distance(Vector3 a, Vector3 b) => (float)System.Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
 }

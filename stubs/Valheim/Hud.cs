@@ -76,7 +76,7 @@ public class Hud : MonoBehaviour
         for (int i = 0; i < names.Count; i++)
         {
             var icon = m_statusEffects[i];
-            icon.anchoredPosition = m_statusEffectTemplate.anchoredPosition + new Vector2(-(i % m_effectsPerRow), -(i / m_effectsPerRow)) * m_statusEffectSpacing;
+            icon.anchoredPosition = m_statusEffectTemplate.anchoredPosition + m_statusEffectSpacing * new Vector2(-(i % m_effectsPerRow), -(i / m_effectsPerRow));
             if (icon.name == names[i]) continue;
             icon.name = names[i];
             icon.GetComponent<Image>().sprite = GameUi.Placeholder(names[i]);

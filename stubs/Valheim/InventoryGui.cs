@@ -43,7 +43,7 @@ public class InventoryGrid : MonoBehaviour
     {
         foreach (var element in m_elements) { element.transform.SetParent(null, false); Destroy(element.gameObject); }
         m_elements.Clear();
-        ((RectTransform)transform).sizeDelta = new Vector2(inventory.GetWidth(), inventory.GetHeight()) * m_elementSpace;
+        ((RectTransform)transform).sizeDelta = m_elementSpace * new Vector2(inventory.GetWidth(), inventory.GetHeight());
         for (int y = 0; y < inventory.GetHeight(); y++)
             for (int x = 0; x < inventory.GetWidth(); x++)
             {
@@ -52,7 +52,7 @@ public class InventoryGrid : MonoBehaviour
                 go.SetActive(true);
                 var rect = (RectTransform)go.transform;
                 rect.anchorMin = rect.anchorMax = new Vector2(0f, 1f);
-                rect.anchoredPosition = new Vector2(x + 0.5f, -(y + 0.5f)) * m_elementSpace;
+                rect.anchoredPosition = m_elementSpace * new Vector2(x + 0.5f, -(y + 0.5f));
                 var element = go.GetComponent<InventoryElement>();
                 element.Initialize(x, y);
                 element.m_selected.SetActive(false);

@@ -18,7 +18,7 @@ public class PinTests
     private static string Pins(TestGame game) => game.Player.m_customData.GetValueOrDefault(Key, "");
     private static string Held(TestGame game) => game.Player.GetRightItem()?.m_dropPrefab.name;
     private static string Selected(TestGame game) => game.Player.GetSelectedPiece()?.name;
-    private static Transform Panel => GameObject.Find("BetterBuildMenu_Pins").transform.Find("Content");
+    private static Transform Panel => GameHost.UiText.Find("BetterBuildMenu_Pins").Find("Content");
 
     [Fact]
     public void RightClickInTheMenuPinsAndUnpinsWithTheMenuOpenAndPinsSurviveReload()
@@ -75,7 +75,7 @@ public class PinTests
         using var game = WithPins("woodwall,stone_wall,path", "equip=Club");
         game.Run("frames 2");
         var stone = Panel.Find("stone_wall");
-        var amount = stone.GetComponentsInChildren<TMP_Text>().First(t => t.name == "res_amount");
+        var amount = stone.GetComponentsInChildren<TMP_Text>(false).First(t => t.name == "res_amount");
         Assert.Equal("20/6", amount.text);
         Assert.Equal("stone_wall", stone.Find("Row").GetChild(1).Find("res_icon").GetComponent<Image>().sprite.name);
         game.Run("take Stone 15", "frames 12");
@@ -87,7 +87,7 @@ public class PinTests
         Minimap.instance.m_mapImageSmall.rectTransform.GetWorldCorners(corners);
         Vector3 map = corners[3];
         ((RectTransform)Panel).GetWorldCorners(corners);
-        Assert.Equal(map + new Vector3(0, -20), corners[2]);
+        Assert.Equal(map + new Vector3(0, -20, 0), corners[2]);
 
         // Left-click equips the tool that has the piece, selects it and closes the inventory.
         game.Run("inventory", "click pin:stone_wall");
