@@ -242,7 +242,7 @@ internal static class BuildUiUpdatePatch
         if (Pressed(KeyCode.LeftArrow)) ResultNavigation.Step(__instance, -1, false);
 
         if (searchFocused) KeepCaret(field);
-        else SearchFocus.Keep(__instance);
+        SearchFocus.Keep(__instance);
     }
 
     // The arrow keys used for navigation also move the caret in the search field. Restore the

@@ -45,6 +45,10 @@ namespace GameHost
             }
             else if (graphic != null) sb.Append(" (hidden)");
             if (group != null && group.alpha <= 0f) sb.Append(" (transparent)");
+            // A focused input field shows its caret, or the selected span.
+            if (t.GetComponent<TMP_InputField>() is { isFocused: true } field)
+                sb.Append(field.selectionAnchorPosition == field.caretPosition ? $" (focused, caret {field.caretPosition})"
+                    : $" (focused, {System.Math.Min(field.selectionAnchorPosition, field.caretPosition)}-{System.Math.Max(field.selectionAnchorPosition, field.caretPosition)} selected)");
             sb.Append('\n');
             foreach (Transform child in t) Dump(child, depth + 1, sb);
         }

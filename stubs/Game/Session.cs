@@ -89,9 +89,9 @@ namespace GameHost
                 case "build": Build(a.FirstOrDefault()); break;
                 case "tag": Click(Target("tag:" + rest), 0); break;
                 case "type": Type(rest); break;
-                case "click": Click(Target(rest), 0); break;
-                case "rightclick": Click(Target(rest), 1); break;
-                case "hover": Hover(Target(rest)); break;
+                case "click": Click(At(rest), 0); break;
+                case "rightclick": Click(At(rest), 1); break;
+                case "hover": Hover(At(rest)); break;
                 case "scroll": Scroll(Target(string.Join(" ", a.Take(a.Length - 1))), Num(a[^1])); break;
                 case "drag": Drag(Target(string.Join(" ", a.Take(a.Length - 1))), Num(a[^1])); break;
                 case "inventory": InventoryGui.instance.Show(null, null); Frames(1); break;
@@ -157,9 +157,15 @@ namespace GameHost
             Frames(1);
         }
 
-        private void Click(Transform target, int button)
+        // A screen point X,Y (e.g. on the menu's backdrop, outside the window), else the target's centre.
+        private Vector3 At(string spec) => spec.Split(',') is [var x, var y] && float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out float px)
+            && float.TryParse(y, NumberStyles.Float, CultureInfo.InvariantCulture, out float py) ? new Vector3(px, py, 0) : UiText.Centre(Target(spec));
+
+        private void Click(Transform target, int button) => Click(UiText.Centre(target), button);
+
+        private void Click(Vector3 at, int button)
         {
-            Hover(target);
+            Hover(at);
             KeyCode key = button == 0 ? KeyCode.Mouse0 : KeyCode.Mouse1;
             Input.SetKey(key, true);
             Frames(1);
@@ -167,9 +173,9 @@ namespace GameHost
             Frames(1);
         }
 
-        private void Hover(Transform target)
+        private void Hover(Vector3 at)
         {
-            Input.mousePosition = UiText.Centre(target);
+            Input.mousePosition = at;
             Frames(1);
         }
 
