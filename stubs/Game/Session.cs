@@ -186,7 +186,7 @@ namespace GameHost
         // The pointer arrives a frame before the wheel turns, as under a player's hand.
         private void Scroll(Transform target, float delta)
         {
-            Hover(target);
+            Hover(UiText.Centre(target));
             Input.mouseScrollDelta = new Vector2(0, delta);
             Frames(1);
         }

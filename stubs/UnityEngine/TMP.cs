@@ -130,6 +130,7 @@ namespace TMPro
         }
 
         public int caretPosition { get => m_Caret; set { m_Caret = m_Anchor = Mathf.Clamp(value, 0, m_Text.Length); } }
+        public int selectionAnchorPosition => m_Anchor;
 
         private void SyncDisplay() { if (m_TextComponent != null) m_TextComponent.text = m_Text; }
 
