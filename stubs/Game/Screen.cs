@@ -45,6 +45,8 @@ namespace GameHost
             }
             else if (graphic != null) sb.Append(" (hidden)");
             if (group != null && group.alpha <= 0f) sb.Append(" (transparent)");
+            if (t.localRotation != Quaternion.identity) sb.Append(" (tilted)");
+            if (t.localPosition.z != 0f) sb.Append(string.Format(CultureInfo.InvariantCulture, " z={0:0}", t.localPosition.z));
             sb.Append('\n');
             foreach (Transform child in t) Dump(child, depth + 1, sb);
         }

@@ -86,6 +86,7 @@ namespace GameHost
                 case "hold": Press(Keys(Need(a, 0)), Count(a, 1, 1)); break;
                 case "gamepad": ZInput.SetGamepadActive(On(a)); Frames(1); break;
                 case "button": ZInput.SetButtonDown(Need(a, 0)); Frames(1); break;
+                case "nav": Nav(Need(a, 0)); break;
                 case "build": Build(a.FirstOrDefault()); break;
                 case "tag": Click(Target("tag:" + rest), 0); break;
                 case "type": Type(rest); break;
@@ -185,6 +186,24 @@ namespace GameHost
             var bar = target.GetComponentInChildren<Scrollbar>() ?? throw new FormatException($"{target.name} has no scrollbar");
             bar.value = value;
             Frames(1);
+        }
+
+        // A gamepad move: the selection goes where the selected object's navigation leads, as the input module moves it.
+        private void Nav(string direction)
+        {
+            var es = UnityEngine.EventSystems.EventSystem.current;
+            Selectable from = es.currentSelectedGameObject?.GetComponent<Selectable>() ?? throw new FormatException("nothing selected");
+            Selectable to = direction.ToLowerInvariant() switch
+            {
+                "left" => from.FindSelectableOnLeft(), "right" => from.FindSelectableOnRight(),
+                "up" => from.FindSelectableOnUp(), "down" => from.FindSelectableOnDown(),
+                _ => throw new FormatException("say left, right, up or down"),
+            };
+            if (to != null) es.SetSelectedGameObject(to.gameObject);
+            Frames(1);
+            GameObject now = es.currentSelectedGameObject;
+            System.Console.WriteLine("selected " + (now == null ? "nothing" : now.GetComponent<BuildUiPieceButton>()?.Piece is { } p ? "piece:" + p.name
+                : now.GetComponentInChildren<TMP_Text>() is { } label ? label.text : now.name));
         }
 
         private void RightClickItem(string name)

@@ -483,7 +483,8 @@ namespace UnityEngine
             foreach (var r in s_Roots.ToArray()) if (r.IsAlive) DestroyNow(r.m_GameObject);
             foreach (var o in s_Objects) o.m_Destroyed = true;
             s_Objects.Clear(); s_Roots.Clear(); s_Behaviours.Clear(); s_PendingDestroy.Clear();
-            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
+            // The clock goes on, as in a game that leaves one world for another: plug-in statics may hold times from before.
+            Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
             EventSystems.EventSystem.ResetStatics();
             Camera.main = null;
             UI.LayoutPass.ResetStatics();

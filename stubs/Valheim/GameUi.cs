@@ -306,6 +306,10 @@ public static class GameUi
         var showAll = Object.Instantiate(tagTemplate.gameObject, tagContent, false).GetComponent<BuildUiTagButton>();
         showAll.name = "All";
         showAll.Setup("All", -1, false);
+        // The prefab itself is shrunk, tilted and lifted; the pooled tag buttons made from it keep that.
+        tagTemplate.localScale = new Vector3(0.8f, 0.8f, 1f);
+        tagTemplate.localRotation = Quaternion.Euler(0f, 0f, 8f);
+        tagTemplate.anchoredPosition3D = new Vector3(0f, 0f, -30f);
         var separator = Rect("Separator", tagContent, V(0, 1), V(0, 1), V(0.5f, 0.5f), Vector2.zero, V(190, 3));
         Img(separator, new Color(1f, 1f, 1f, 0.2f));
         var separatorSize = separator.gameObject.AddComponent<LayoutElement>();
