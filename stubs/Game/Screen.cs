@@ -49,6 +49,8 @@ namespace GameHost
             if (t.GetComponent<TMP_InputField>() is { isFocused: true } field)
                 sb.Append(field.selectionAnchorPosition == field.caretPosition ? $" (focused, caret {field.caretPosition})"
                     : $" (focused, {System.Math.Min(field.selectionAnchorPosition, field.caretPosition)}-{System.Math.Max(field.selectionAnchorPosition, field.caretPosition)} selected)");
+            if (t.localRotation != Quaternion.identity) sb.Append(" (tilted)");
+            if (t.localPosition.z != 0f) sb.Append(string.Format(CultureInfo.InvariantCulture, " z={0:0}", t.localPosition.z));
             sb.Append('\n');
             foreach (Transform child in t) Dump(child, depth + 1, sb);
         }

@@ -87,6 +87,7 @@ namespace GameHost
                 case "hold": Press(Keys(Need(a, 0)), Count(a, 1, 1)); break;
                 case "gamepad": ZInput.SetGamepadActive(On(a)); Frames(1); break;
                 case "button": ZInput.SetButtonDown(Need(a, 0)); Frames(1); break;
+                case "nav": Nav(Need(a, 0)); break;
                 case "build": Build(a.FirstOrDefault()); break;
                 case "tag": Click(Target("tag:" + rest), 0); break;
                 case "type": Type(rest); break;
@@ -196,6 +197,24 @@ namespace GameHost
             var bar = target.GetComponentInChildren<Scrollbar>() ?? throw new FormatException($"{target.name} has no scrollbar");
             bar.value = value;
             Frames(1);
+        }
+
+        // A gamepad move: the selection goes where the selected object's explicit navigation leads.
+        private void Nav(string direction)
+        {
+            var es = UnityEngine.EventSystems.EventSystem.current;
+            Selectable from = es.currentSelectedGameObject?.GetComponent<Selectable>() ?? throw new FormatException("nothing selected");
+            Selectable to = direction.ToLowerInvariant() switch
+            {
+                "left" => from.navigation.selectOnLeft, "right" => from.navigation.selectOnRight,
+                "up" => from.navigation.selectOnUp, "down" => from.navigation.selectOnDown,
+                _ => throw new FormatException("say left, right, up or down"),
+            };
+            if (to != null) es.SetSelectedGameObject(to.gameObject);
+            Frames(1);
+            GameObject now = es.currentSelectedGameObject;
+            System.Console.WriteLine("selected " + (now == null ? "nothing" : now.GetComponent<BuildUiPieceButton>()?.Piece is { } p ? "piece:" + p.name
+                : now.GetComponentInChildren<TMP_Text>() is { } label ? label.text : now.name));
         }
 
         private void RightClickItem(string name)

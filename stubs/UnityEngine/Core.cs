@@ -362,7 +362,8 @@ namespace UnityEngine
             foreach (var r in s_Roots.ToArray()) if (r.IsAlive) DestroyNow(r.m_GameObject);
             foreach (var o in s_Objects) o.m_Destroyed = true;
             s_Objects.Clear(); s_Roots.Clear(); s_Behaviours.Clear(); s_PendingDestroy.Clear();
-            Time.unscaledTime = 0; Time.frameCount = 0;
+            // The clock goes on, as in a game that leaves one world for another: plug-in statics may hold times from before.
+            Time.frameCount = 0;
             EventSystems.EventSystem.ResetStatics();
             UI.LayoutPass.ResetStatics();
             Input.Clear();

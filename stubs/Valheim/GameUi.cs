@@ -286,6 +286,10 @@ public static class GameUi
         var showAll = Object.Instantiate(tagTemplate.gameObject, tagContent, false).GetComponent<BuildUiTagButton>();
         showAll.name = "All";
         showAll.Setup("All", -1, false);
+        // The prefab itself is shrunk, tilted and lifted; the pooled tag buttons made from it keep that.
+        tagTemplate.localScale = new Vector3(0.8f, 0.8f, 1f);
+        tagTemplate.localRotation = Quaternion.Euler(0f, 0f, 8f);
+        tagTemplate.anchoredPosition3D = new Vector3(0f, 0f, -30f);
         var separator = Box(Item("Separator", tagContent, V(190, 3)), C(1, 1, 1, 0.2f));
         Fix(separator, -1, 3);
         separator.gameObject.SetActive(false);
