@@ -15,10 +15,14 @@ public sealed class TestGame : IDisposable
     public Session Session { get; }
     public string ConfigDir { get; }
 
+    private readonly string _plugins;
+    private readonly bool _ownConfig;
+
     private TestGame(string world, string configDir, Action<string> beforeStart)
     {
+        _ownConfig = configDir == null;
         ConfigDir = configDir ?? Directory.CreateTempSubdirectory("bbm-config").FullName;
-        string plugins = Directory.CreateTempSubdirectory("bbm-plugins").FullName;
+        string plugins = _plugins = Directory.CreateTempSubdirectory("bbm-plugins").FullName;
         File.Copy(typeof(Plugin).Assembly.Location, Path.Combine(plugins, "BetterBuildMenu.dll"));
         beforeStart?.Invoke(ConfigDir);
         System.Console.SetOut(_out);
@@ -45,5 +49,7 @@ public sealed class TestGame : IDisposable
     {
         Session.Stop();
         System.Console.SetOut(_console);
+        Directory.Delete(_plugins, true);
+        if (_ownConfig) Directory.Delete(ConfigDir, true);
     }
 }
