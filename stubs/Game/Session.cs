@@ -171,11 +171,7 @@ namespace GameHost
         private void Click(Vector3 at, int button)
         {
             Hover(at);
-            KeyCode key = button == 0 ? KeyCode.Mouse0 : KeyCode.Mouse1;
-            Input.SetKey(key, true);
-            Frames(1);
-            Input.SetKey(key, false);
-            Frames(1);
+            Press(new List<KeyCode> { button == 0 ? KeyCode.Mouse0 : KeyCode.Mouse1 }, 1);
         }
 
         private void Hover(Vector3 at)
