@@ -108,8 +108,9 @@ internal static class Buildable
             return;
         }
 
-        // Unscaled time keeps the budget running while the game's time scale is 0.
-        if (Time.unscaledTime < _nextCheck) return;
+        // Unscaled time keeps the budget running while the game's time scale is 0. The first
+        // check after selecting the tag runs at once; the budget applies once a baseline is recorded.
+        if (_lastState.HasValue && Time.unscaledTime < _nextCheck) return;
         _nextCheck = Time.unscaledTime + CheckInterval;
 
         var player = Player.m_localPlayer;

@@ -164,6 +164,12 @@ internal class PinPanel : MonoBehaviour
 
     private void Update()
     {
+        // A destroyed panel gets one more Update before it goes; it must not rebuild the column.
+        if (_instance != this)
+        {
+            return;
+        }
+
         if (!Plugin.PinsEnabled.Value)
         {
             Destroy();

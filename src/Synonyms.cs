@@ -62,7 +62,7 @@ internal static class Synonyms
             if (piece != null && !string.IsNullOrEmpty(piece.m_name)) tokens.Add(piece.m_name);
         }
         foreach (string name in Words.Keys)
-            if (!tokens.Contains(name) && scene.GetPrefab(name) == null)
+            if (!tokens.Contains(name) && !scene.m_prefabs.Exists(p => p != null && string.Equals(p.name, name, StringComparison.OrdinalIgnoreCase)))
                 Plugin.Log.LogWarning($"Synonyms: '{name}' in {Path.GetFileName(_path)} is neither a prefab nor a piece name token");
     }
 

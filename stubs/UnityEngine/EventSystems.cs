@@ -174,6 +174,8 @@ namespace UnityEngine.EventSystems
                 {
                     data.button = (PointerEventData.InputButton)b;
                     ExecuteEvents.Execute(m_Pressed[b], data, ExecuteEvents.pointerUpHandler);
+                    // The click comes on release, over the object that took the press.
+                    if (m_Pressed[b] == ExecuteEvents.GetEventHandler<IPointerClickHandler>(hit)) ExecuteEvents.Execute(m_Pressed[b], data, ExecuteEvents.pointerClickHandler);
                     m_Pressed[b] = null;
                 }
                 if (!Input.GetMouseButtonDown(b)) continue;
@@ -189,7 +191,6 @@ namespace UnityEngine.EventSystems
                         SetSelectedGameObject(selectGo, data);
                     else if (selectGo != currentSelectedGameObject) SetSelectedGameObject(null, data);
                 }
-                if (click != null) ExecuteEvents.Execute(click, data, ExecuteEvents.pointerClickHandler);
             }
 
             if (Input.mouseScrollDelta.sqrMagnitude > 0)

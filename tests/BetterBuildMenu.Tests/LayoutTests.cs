@@ -162,8 +162,11 @@ piece remover $piece_remove Misc usage=Misc remove cost=Bronze:1";
         Assert.Equal(game.Menu.m_showAllTagsButton.transform.GetSiblingIndex() + 1, game.Menu.m_materialSeparator.GetSiblingIndex());
         Assert.Contains("wood_stack", Shown(game));
         Assert.DoesNotContain("bed", Shown(game));
+        // Chosen again within the check budget: a change right after is still seen.
+        game.Run("tag All", "tag Buildable", "give DeerHide 2", "frames 30");
+        Assert.Contains("bed", Shown(game));
 
-        game.Run("take Wood 55", "frames 24");
+        game.Run("take Wood 55", "frames 30");
         Assert.DoesNotContain("wood_stack", Shown(game));
         Assert.Contains("piece_repair", Shown(game));
 

@@ -65,7 +65,7 @@ public class NavigationTests
         game.Run("click 100,100");
         Assert.False(Hud.IsPieceSelectionVisible());
         Assert.False(game.Player.TakeInput());
-        game.Run("frames 10");
+        game.Run("frames 11");
         Assert.True(game.Player.TakeInput());
     }
 

@@ -171,6 +171,7 @@ public class PinTests
         game.Run("rightclick-item Wood");
         Assert.Equal(("Hammer", "wood_stack"), (Held(game), Selected(game)));
         Assert.False(InventoryGui.IsVisible());
+        Assert.False(Hud.IsPieceSelectionVisible());
 
         // A non-material, or the setting off, gets the game's own right-click: the club is equipped.
         game.Run("rightclick-item Club");

@@ -85,9 +85,9 @@ player inventory=Hammer
     [Fact]
     public void SynonymsFindPiecesFollowEditsOfTheFileAndUnknownNamesAreWarned()
     {
-        using var game = Start("# words\nlamp_hook: hanger\n$p_shelf: hanger rack\nno_such: thing\n");
+        using var game = Start("# words\nLamp_Hook: hanger\n$p_shelf: hanger rack\nno_such: thing\n");
         Assert.Contains("'no_such' in BetterBuildMenu.synonyms.txt is neither", game.Output);
-        Assert.DoesNotContain("'lamp_hook'", game.Output);
+        Assert.DoesNotContain("'Lamp_Hook'", game.Output);
         Assert.DoesNotContain("'$p_shelf'", game.Output);
         Assert.Equal(1, SearchIndex.Rank(P(game, "lamp_hook"), "hanger"));
         game.Run("build", "type hanger");

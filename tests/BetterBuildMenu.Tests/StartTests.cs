@@ -21,8 +21,14 @@ public class StartTests
         game.Run("build", "type wall");
         Assert.Contains(game.Menu.m_pieceButtons, b => b.gameObject.activeSelf && b.Piece.name == "stone_wall");
 
+        string[] names = { "BetterBuildMenu_SearchColumn", "BetterBuildMenu_Pins", "BetterBuildMenu_Buildable", "BetterBuildMenu_Highlight" };
+        int Copies(string name) => Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None).Count(t => t.name == name);
         game.Run("key Escape", "reload", "build");
-        foreach (string name in new[] { "BetterBuildMenu_SearchColumn", "BetterBuildMenu_Pins", "BetterBuildMenu_Buildable", "BetterBuildMenu_Highlight" })
-            Assert.Equal(1, Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None).Count(t => t.name == name));
+        foreach (string name in names) Assert.Equal(1, Copies(name));
+
+        // Unloaded for good (its DLL gone) with a pin and the menu open: none of its objects is left.
+        File.Delete(Path.Combine(game.Session.PluginsDir, "BetterBuildMenu.dll"));
+        game.Run("rightclick piece:woodwall", "build", "reload", "frames 2");
+        foreach (string name in names) Assert.Equal(0, Copies(name));
     }
 }
