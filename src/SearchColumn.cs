@@ -138,14 +138,14 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
         var list = (RectTransform)backing.transform;
         list.SetParent(column, false);
         // The remembered stock rect, if the layout was already changed. The palette's top inset is
-        // zeroed later.
+        // zeroed later. The memory holds no Image, so the look is read from the palette itself.
         var original = Original((RectTransform)ui.m_tagListScrollRect.transform);
         list.anchorMin = Vector2.zero;
         list.anchorMax = Vector2.one;
         list.offsetMin = new Vector2(0, original.offsetMin.y);
         list.offsetMax = new Vector2(0, original.offsetMax.y);
         var backdrop = backing.AddComponent<Image>();
-        if (original.TryGetComponent<Image>(out var source))
+        if (ui.m_tagListScrollRect.TryGetComponent<Image>(out var source))
         {
             backdrop.sprite = source.sprite;
             backdrop.type = source.type;
