@@ -167,7 +167,7 @@ internal static class BuildUiTryGetTagButtonByIdPatch
 [HarmonyPatch]
 internal static class PieceListGetAvailablePiecesWithTagPatch
 {
-    static System.Collections.Generic.IEnumerable<System.Reflection.MethodBase> TargetMethods()
+    static IEnumerable<System.Reflection.MethodBase> TargetMethods()
     {
         yield return AccessTools.Method(typeof(ByUsagePieceList), nameof(ByUsagePieceList.GetAvailablePiecesWithTag));
         yield return AccessTools.Method(typeof(ByMaterialPieceList), nameof(ByMaterialPieceList.GetAvailablePiecesWithTag));

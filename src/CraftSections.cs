@@ -85,7 +85,7 @@ namespace BetterBuildMenu
 
     public static void Apply(InventoryGui gui, List<Recipe> available)
     {
-      System.Collections.Generic.List<InventoryGui.RecipeDataPair> elements = gui.m_availableRecipes;
+      List<InventoryGui.RecipeDataPair> elements = gui.m_availableRecipes;
       RectTransform root = gui.m_recipeListRoot;
       // Upgrade-only recipes are left out of the food check and the tab set, but they stay in the
       // panel list.
@@ -174,7 +174,7 @@ namespace BetterBuildMenu
     // Destroys every recipe outside the given tab and moves the rest up.
     private static void Keep(InventoryGui gui, CraftTab tab)
     {
-      System.Collections.Generic.List<InventoryGui.RecipeDataPair> elements = gui.m_availableRecipes;
+      List<InventoryGui.RecipeDataPair> elements = gui.m_availableRecipes;
       // This walks backwards so that RemoveAt does not shift unvisited entries and skip one.
       for (int i = elements.Count - 1; i >= 0; i--)
       {

@@ -3,7 +3,6 @@ using System.Linq;
 using HarmonyLib;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace BetterBuildMenu;
@@ -157,7 +156,7 @@ internal static class CraftTabs {
             // selects the filter.
             button.onClick = new Button.ButtonClickedEvent();
             // Captures this iteration's tab.
-            button.onClick.AddListener(new UnityAction(() => Select(gui, tab)));
+            button.onClick.AddListener(() => Select(gui, tab));
             _buttons[i] = button;
         }
     }
@@ -169,18 +168,18 @@ internal static class CraftTabs {
             _moved = gui;
             // Captured once per gui, before anything is moved, so Hide can restore the vanilla
             // layout.
-            _craftScale = craft.transform.localScale;
-            _upgradePosition = upgrade.transform.localPosition;
+            _craftScale = craft.localScale;
+            _upgradePosition = upgrade.localPosition;
             _upgradeSize = upgrade.sizeDelta;
         }
 
         var size = new Vector2(Width, craft.sizeDelta.y);
-        var pos = craft.transform.localPosition;
+        var pos = craft.localPosition;
         // The offset is half of Width, so the first tab's centre sits half a tab in from the craft
         // tab's left edge. Each further tab is 99 to the right.
         var x = pos.x - craft.sizeDelta.x / 2f + 46f;
 
-        craft.transform.localScale = Vector3.zero;
+        craft.localScale = Vector3.zero;
 
         for (var i = 0; i < Entries.Length; i++) {
             var button = _buttons[i];
@@ -191,7 +190,7 @@ internal static class CraftTabs {
             }
             var rect = (RectTransform)button.transform;
             rect.sizeDelta = size;
-            rect.transform.localPosition = new Vector3(x, pos.y, pos.z);
+            rect.localPosition = new Vector3(x, pos.y, pos.z);
             x += Width + Gap;
             // Only the active filter is unclickable, and only while crafting. On the upgrade tab
             // every filter tab leads back.
@@ -201,7 +200,7 @@ internal static class CraftTabs {
         // The upgrade tab follows the filter tabs in the row.
         upgrade.sizeDelta = new Vector2(Width, _upgradeSize.y);
         // x has already been advanced past the last shown tab.
-        upgrade.transform.localPosition = new Vector3(x, _upgradePosition.y, _upgradePosition.z);
+        upgrade.localPosition = new Vector3(x, _upgradePosition.y, _upgradePosition.z);
     }
 }
 

@@ -44,7 +44,7 @@ internal static class MenuDetails {
         if (Plugin.DetailsInMenu.Value && Hud.IsPieceSelectionVisible()) {
             // Values are written only when they differ, so repeated calls leave an already placed
             // panel untouched.
-            if (panel.parent != (Transform)ui.m_pieceView) {
+            if (panel.parent != ui.m_pieceView) {
                 panel.SetParent(ui.m_pieceView, false);
             }
             if (panel.anchorMin != Vector2.zero || panel.anchorMax != Vector2.right) {

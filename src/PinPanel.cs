@@ -521,8 +521,7 @@ internal class PinPanel : MonoBehaviour
     {
         // Read from the template, so every clone is pinned to the hud slot's size whatever the
         // layout would give it.
-        var bounds = ((RectTransform)_template.transform).rect;
-        var size = bounds.size;
+        var size = ((RectTransform)_template.transform).rect.size;
         var slot = Instantiate(_template, parent, false);
         slot.name = "Slot";
         // The template may be inactive.

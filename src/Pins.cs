@@ -148,7 +148,7 @@ internal static class Pins
         {
             // No pins means no key, and Raw then reads "", the same as a character that never
             // pinned.
-            _ = player.m_customData.Remove(Key);
+            player.m_customData.Remove(Key);
         }
         else
         {

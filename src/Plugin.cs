@@ -42,7 +42,7 @@ public class Plugin : BaseUnityPlugin
     internal static ConfigEntry<KeyCode> PreviewKey;
     internal static ConfigEntry<float> PreviewScale;
 
-    private HarmonyLib.Harmony _harmony;
+    private Harmony _harmony;
 
     private void Awake()
     {

@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace BetterBuildMenu;
 
 // The search results panel: a column beside the palette listing the pieces
 // that match the search, one row each.
-internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHandler
+internal class SearchColumn : MonoBehaviour, IScrollHandler
 {
     public const float Gap = 10;
     public const float MinWidth = 120; // at least one piece across
@@ -39,7 +40,7 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
     private int _offset; // first result shown
     private string _text; // last search, to reset the offset
     private bool _searching;
-    private readonly List<SearchColumn.Row> _rows = new();
+    private readonly List<Row> _rows = new();
     private readonly List<BuildUiPieceButton> _results = new();
     private BuildUiPieceButton _lastHighlight;
 
@@ -93,7 +94,7 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
     {
         button = null;
         if (_instance == null || !_instance._list.gameObject.activeInHierarchy) return false;
-        var mouse = (Vector2)ZInput.pointerPosition;
+        var mouse = ZInput.pointerPosition;
         // Overlay canvases need a null camera for screen point tests.
         var canvas = _instance._ui.GetComponentInParent<Canvas>()?.rootCanvas;
         var camera = canvas == null || canvas.renderMode == RenderMode.ScreenSpaceOverlay
@@ -331,7 +332,7 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
     }
 
     // rows are toggled only on a change; a hidden row drops its button
-    private static void SetRowActive(SearchColumn.Row row, bool active)
+    private static void SetRowActive(Row row, bool active)
     {
         // A hidden row has no button, so the hover and click handlers and UnderMouse ignore it.
         if (!active) row.Button = null;
@@ -346,7 +347,7 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
     }
 
     // the wheel moves the row offset; it never changes the game's search filter
-    public void OnScroll(UnityEngine.EventSystems.PointerEventData eventData)
+    public void OnScroll(PointerEventData eventData)
     {
         if (eventData.scrollDelta.y == 0) return;
         // Wheel up moves toward the first result, one row per event whatever the delta.
@@ -367,9 +368,9 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
     }
 
     // one result row: a highlight backing, the icon and the name
-    private SearchColumn.Row AddRow()
+    private Row AddRow()
     {
-        var row = new SearchColumn.Row();
+        var row = new Row();
         var go = new GameObject("Row", typeof(RectTransform));
         go.SetActive(false); // until Show fills it, else empty highlighted bars flash
         go.transform.SetParent(_list, false);
@@ -475,7 +476,7 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
         Remember(listRect);
         Remember(palette);
 
-        var specialWidth = UnityEngine.UI.LayoutUtility.GetPreferredWidth(specialRow);
+        var specialWidth = LayoutUtility.GetPreferredWidth(specialRow);
         var rowHeight = specialRow.rect.height;
         var top = new Vector2(1, 1);
         // x is the panel's right edge. With the right pivot, the buttons row ends where the panel
@@ -487,7 +488,7 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
         if (listRect.anchoredPosition != specialPosition) listRect.anchoredPosition = specialPosition;
         if (listRect.sizeDelta != new Vector2(specialWidth, rowHeight)) listRect.sizeDelta = new Vector2(specialWidth, rowHeight);
 
-        var spacing = listRect.GetComponent<UnityEngine.UI.HorizontalLayoutGroup>()
+        var spacing = listRect.GetComponent<HorizontalLayoutGroup>()
                               ?.spacing ?? Gap;
         // Example: specialWidth 80 and spacing 4 end the field 84 short of the right edge. It is
         // full width when the buttons are hidden.
@@ -542,11 +543,11 @@ internal class SearchColumn : MonoBehaviour, UnityEngine.EventSystems.IScrollHan
 
         // Stock rects are restored before the field rejoins its row.
         Restore(listRect);
-        Restore(((RectTransform)_ui.m_tagListScrollRect.transform));
+        Restore((RectTransform)_ui.m_tagListScrollRect.transform);
 
         field.SetParent(listRect, false);
         field.SetAsFirstSibling(); // stock order: the search box first
-        UnityEngine.UI.LayoutRebuilder.MarkLayoutForRebuild(listRect);
+        LayoutRebuilder.MarkLayoutForRebuild(listRect);
     }
 
     // one visible row, refilled by Show
