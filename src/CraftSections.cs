@@ -233,7 +233,7 @@ namespace BetterBuildMenu
     }
 
     private static void Hide(Transform root) { foreach (Transform t in root) { if (t.name == HeadingName) { t.gameObject.SetActive(false); } } }
-    private static void Place(Transform heading, RectTransform template, int row, float space) { var heading2 = (RectTransform)heading; heading2.anchorMin = template.anchorMin; heading2.anchorMax = template.anchorMax; heading2.pivot = template.pivot; heading2.sizeDelta = template.sizeDelta; heading2.anchoredPosition = new Vector2(template.anchoredPosition.x, -row * space); }
+    private static void Place(Transform heading, RectTransform template, int row, float space) { var rect = (RectTransform)heading; rect.anchorMin = template.anchorMin; rect.anchorMax = template.anchorMax; rect.pivot = template.pivot; rect.sizeDelta = template.sizeDelta; rect.anchoredPosition = new Vector2(template.anchoredPosition.x, -row * space); }
 
     private static Section ItemSection(ItemDrop.ItemData.SharedData shared) => shared.m_itemType switch
     {

@@ -104,7 +104,7 @@ internal static class PinMarker
         // Point at the lower-left, head toward the upper-right.
         Vector2 anchor = new(5f, 5f);
         Vector2 axis = new Vector2(1f, 1f).normalized;
-        Vector2 across = new(-axis.y, axis.x);
+        Vector2 normal = new(-axis.y, axis.x);
 
         Color32[] pixels = new Color32[TextureSize * TextureSize];
         for (int y = 0; y < TextureSize; y++)
@@ -113,14 +113,14 @@ internal static class PinMarker
             // Samples at pixel centres.
             Vector2 rel = new Vector2(x + 0.5f, y + 0.5f) - anchor;
             float along = Vector2.Dot(rel, axis);
-            float across2 = Vector2.Dot(rel, across);
+            float across = Vector2.Dot(rel, normal);
 
             // The union of four shapes is the minimum of their distances. Along the axis they run
             // 0–33, 31–38, 37–55 and 54–66, overlapping by about one pixel so no seam opens
             // between them.
             float d = Mathf.Min(
-                Mathf.Min(Part(along, across2, 0.0f, 33f, 1.4f, 1.4f), Part(along, across2, 31f, 38f, 17f, 2.5f)),
-                Mathf.Min(Part(along, across2, 37f, 55f, 6.5f, 1.0f), Part(along, across2, 54f, 66f, 13f, 4f)));
+                Mathf.Min(Part(along, across, 0.0f, 33f, 1.4f, 1.4f), Part(along, across, 31f, 38f, 17f, 2.5f)),
+                Mathf.Min(Part(along, across, 37f, 55f, 6.5f, 1.0f), Part(along, across, 54f, 66f, 13f, 4f)));
 
             // Fully covered at d <= -0.5 and empty at d >= 0.5, giving a one-pixel soft edge.
             float coverage = Mathf.Clamp01(0.5f - d);

@@ -36,7 +36,7 @@ internal class PinPanel : MonoBehaviour
     private static readonly Color Short = new(1f, 0.4f, 0.35f);
 
     /// <summary>
-    /// The pin under the pointer, for paste targeting.
+    /// The pin under the pointer, so the build menu leaves a right click on it alone.
     /// </summary>
     public static string? HoveredPin { get; private set; }
 
@@ -320,13 +320,13 @@ internal class PinPanel : MonoBehaviour
             graphic.rectTransform.GetWorldCorners(_corners);
             // Corners 1 and 2 are the graphic's top-left and top-right, so inPanel.y is its top
             // edge.
-            var bottomLeft = RectTransformUtility.WorldToScreenPoint(camera, _corners[1]);
-            var bottomRight = RectTransformUtility.WorldToScreenPoint(camera, _corners[2]);
+            var topLeft = RectTransformUtility.WorldToScreenPoint(camera, _corners[1]);
+            var topRight = RectTransformUtility.WorldToScreenPoint(camera, _corners[2]);
 
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                    panel, bottomLeft, EventCamera(_canvas), out var inPanel)
+                    panel, topLeft, EventCamera(_canvas), out var inPanel)
                 || !RectTransformUtility.ScreenPointToLocalPointInRectangle(
-                    panel, bottomRight, EventCamera(_canvas), out var inPanelRight)
+                    panel, topRight, EventCamera(_canvas), out var inPanelRight)
                 || inPanelRight.x < left)
             {
                 continue;

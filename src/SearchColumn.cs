@@ -136,15 +136,15 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
 
         // a flat backing so the panel reads as one surface
         var backing = new GameObject("Results", typeof(RectTransform));
-        var list = (RectTransform)backing.transform;
-        list.SetParent(column, false);
+        var backingRect = (RectTransform)backing.transform;
+        backingRect.SetParent(column, false);
         // The remembered stock rect, if the layout was already changed. The palette's top inset is
         // zeroed later. The memory holds no Image, so the look is read from the palette itself.
         var original = Original((RectTransform)ui.m_tagListScrollRect.transform);
-        list.anchorMin = Vector2.zero;
-        list.anchorMax = Vector2.one;
-        list.offsetMin = new Vector2(0, original.offsetMin.y);
-        list.offsetMax = new Vector2(0, original.offsetMax.y);
+        backingRect.anchorMin = Vector2.zero;
+        backingRect.anchorMax = Vector2.one;
+        backingRect.offsetMin = new Vector2(0, original.offsetMin.y);
+        backingRect.offsetMax = new Vector2(0, original.offsetMax.y);
         var backdrop = backing.AddComponent<Image>();
         if (ui.m_tagListScrollRect.TryGetComponent<Image>(out var source))
         {
@@ -165,7 +165,7 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
 
         var content = new GameObject("List", typeof(RectTransform));
         _instance._list = (RectTransform)content.transform;
-        _instance._list.SetParent(list, false);
+        _instance._list.SetParent(backingRect, false);
         _instance._list.anchorMin = Vector2.zero;
         _instance._list.anchorMax = Vector2.one;
         // The bottom inset leaves room for the footer.
@@ -177,13 +177,13 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
         group.childForceExpandWidth = true;
         group.childForceExpandHeight = false;
 
-        _instance._message = _instance.AddLabel(list, "Message", SmallFontSize,
+        _instance._message = _instance.AddLabel(backingRect, "Message", SmallFontSize,
             TextAlignmentOptions.Top);
         _instance._message.textWrappingMode = TextWrappingModes.Normal;
         _instance._message.color = Dim;
         Stretch(_instance._message.rectTransform, new Vector2(8, FooterHeight), new Vector2(-8, -12));
 
-        _instance._footer = _instance.AddLabel(list, "Footer", SmallFontSize,
+        _instance._footer = _instance.AddLabel(backingRect, "Footer", SmallFontSize,
             TextAlignmentOptions.MidlineRight);
         _instance._footer.color = Dim;
         var footerRect = _instance._footer.rectTransform;
@@ -193,7 +193,7 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
         footerRect.offsetMin = new Vector2(Padding, 0);
         footerRect.offsetMax = new Vector2(-8, FooterHeight);
 
-        _instance.AddScrollbar(list);
+        _instance.AddScrollbar(backingRect);
 
         // The field still sits in the stale column. It is moved out first, or it would be
         // destroyed with it.
@@ -375,10 +375,10 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
         go.SetActive(false); // until Show fills it, else empty highlighted bars flash
         go.transform.SetParent(_list, false);
         row.GameObject = go;
-        var autoWidth = go.AddComponent<LayoutElement>();
+        var rowSize = go.AddComponent<LayoutElement>();
         // Fixed height, so the layout gives each row exactly RowHeight, as the count in Show
         // assumes.
-        autoWidth.minHeight = autoWidth.preferredHeight = RowHeight;
+        rowSize.minHeight = rowSize.preferredHeight = RowHeight;
 
         row.Background = go.AddComponent<Image>();
         row.Background.color = Clear;
@@ -467,13 +467,13 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
     private void PlaceSpecialButtons(RectTransform field)
     {
         var specialRow = _ui.m_specialButtonsContainer;
-        var listRect = specialRow.parent as RectTransform;
+        var searchRow = specialRow.parent as RectTransform;
         var palette = (RectTransform)_ui.m_tagListScrollRect.transform;
-        // Only when the special buttons row is a sibling of the panel.
-        if (listRect == null || listRect.parent != _column.parent) return;
+        // Only when the search row is a sibling of the panel.
+        if (searchRow == null || searchRow.parent != _column.parent) return;
 
         // Stock layout saved before the first change.
-        Remember(listRect);
+        Remember(searchRow);
         Remember(palette);
 
         var specialWidth = LayoutUtility.GetPreferredWidth(specialRow);
@@ -483,12 +483,12 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
         // ends, centered on the field row.
         var specialPosition = new Vector2(_column.offsetMax.x, -field.rect.height / 2);
         // Written only on a difference, since this reruns on every Apply and Refresh.
-        if (listRect.anchorMin != top) listRect.anchorMin = listRect.anchorMax = top;
-        if (listRect.pivot != new Vector2(1, 0.5f)) listRect.pivot = new Vector2(1, 0.5f);
-        if (listRect.anchoredPosition != specialPosition) listRect.anchoredPosition = specialPosition;
-        if (listRect.sizeDelta != new Vector2(specialWidth, rowHeight)) listRect.sizeDelta = new Vector2(specialWidth, rowHeight);
+        if (searchRow.anchorMin != top) searchRow.anchorMin = searchRow.anchorMax = top;
+        if (searchRow.pivot != new Vector2(1, 0.5f)) searchRow.pivot = new Vector2(1, 0.5f);
+        if (searchRow.anchoredPosition != specialPosition) searchRow.anchoredPosition = specialPosition;
+        if (searchRow.sizeDelta != new Vector2(specialWidth, rowHeight)) searchRow.sizeDelta = new Vector2(specialWidth, rowHeight);
 
-        var spacing = listRect.GetComponent<HorizontalLayoutGroup>()
+        var spacing = searchRow.GetComponent<HorizontalLayoutGroup>()
                               ?.spacing ?? Gap;
         // Example: specialWidth 80 and spacing 4 end the field 84 short of the right edge. It is
         // full width when the buttons are hidden.
@@ -537,17 +537,17 @@ internal class SearchColumn : MonoBehaviour, IScrollHandler
     {
         var field = (RectTransform)_ui.m_searchField.transform;
         var specialRow = _ui.m_specialButtonsContainer;
-        var listRect = specialRow.parent as RectTransform;
+        var searchRow = specialRow.parent as RectTransform;
         // Nothing to return unless the field sits in this panel.
-        if (field.parent != _column || listRect == null) return;
+        if (field.parent != _column || searchRow == null) return;
 
         // Stock rects are restored before the field rejoins its row.
-        Restore(listRect);
+        Restore(searchRow);
         Restore((RectTransform)_ui.m_tagListScrollRect.transform);
 
-        field.SetParent(listRect, false);
+        field.SetParent(searchRow, false);
         field.SetAsFirstSibling(); // stock order: the search box first
-        LayoutRebuilder.MarkLayoutForRebuild(listRect);
+        LayoutRebuilder.MarkLayoutForRebuild(searchRow);
     }
 
     // one visible row, refilled by Show
