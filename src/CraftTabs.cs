@@ -177,7 +177,7 @@ internal static class CraftTabs {
         var pos = craft.localPosition;
         // The offset is half of Width, so the first tab's centre sits half a tab in from the craft
         // tab's left edge. Each further tab is 99 to the right.
-        var x = pos.x - craft.sizeDelta.x / 2f + 46f;
+        var x = pos.x - craft.sizeDelta.x / 2f + Width / 2f;
 
         craft.localScale = Vector3.zero;
 

@@ -55,11 +55,12 @@ internal static class MenuSize
         // The column never exceeds what fits across the canvas beside the original window, and
         // never goes negative.
         float column = Mathf.Clamp(wantedColumn, 0f, Mathf.Max(2 * screenHalf.x - TopMargin - original.sizeDelta.x, 0));
-        // A column narrower than 130 is dropped entirely. Otherwise it is cut to the room between
-        // the margins, but never below 130. Example: width 250 + gap 10 = 260 on a 1920 canvas
-        // with an 800 window: the room is 1880 - 800 = 1080, so the column is 260.
-        if (column < 130) column = 0;
-        else column = Mathf.Max(Mathf.Min(column, maxX - minX - original.sizeDelta.x), 130);
+        // A column narrower than 130 (the least width plus the gap) is dropped entirely. Otherwise
+        // it is cut to the room between the margins, but never below 130. Example: width 250 + gap
+        // 10 = 260 on a 1920 canvas with an 800 window: the room is 1880 - 800 = 1080, so the
+        // column is 260.
+        if (column < SearchColumn.MinWidth + HudGap) column = 0;
+        else column = Mathf.Max(Mathf.Min(column, maxX - minX - original.sizeDelta.x), SearchColumn.MinWidth + HudGap);
 
         float width = original.sizeDelta.x + column;
         float minCenter = minX + width / 2;

@@ -90,10 +90,10 @@ public class Plugin : BaseUnityPlugin
         string assemblyName = typeof(Plugin).Assembly.GetName().Name;
         // An assembly under another name gets its own Harmony id, so UnpatchSelf removes only this
         // copy's patches.
-        _harmony = new Harmony(assemblyName == Name ? Guid : $"betterbuildmenu.{assemblyName}");
+        _harmony = new Harmony(assemblyName == Name ? Guid : $"{Guid}.{assemblyName}");
         _harmony.PatchAll(typeof(Plugin).Assembly);
         MissingNames.ApplyIfLoaded();
-        Log.LogInfo($"BetterBuildMenu 0.2.0 loaded (harmony id {_harmony.Id})");
+        Log.LogInfo($"{Name} {Version} loaded (harmony id {_harmony.Id})");
 
         // The plugin can load while a player is already in a world. These calls bring the HUD,
         // pins and menu up to date right away.
