@@ -139,32 +139,35 @@ public class Plugin : BaseUnityPlugin
     }
 }
 
-internal static class RequirementAmounts { public static void Apply(Hud hud, Piece piece)
+internal static class RequirementAmounts
 {
-    if (!Plugin.ShowCarried.Value || piece == null) return;
-    var player = Player.m_localPlayer;
-    if (player == null) return;
-    var inventory = player.GetInventory();
-
-    // A piece may list more resources than the HUD has slots, so only the slots present are
-    // filled.
-    int n = Mathf.Min(piece.m_resources.Length, hud.m_requirementItems.Length);
-    for (int i = 0; i < n; i++)
+    public static void Apply(Hud hud, Piece piece)
     {
-        var req = piece.m_resources[i];
-        if (req.m_resItem == null) continue;
-        int needed = req.GetAmount(0);
-        // A requirement with no amount keeps vanilla's text.
-        if (needed <= 0) continue;
-        Transform amount = hud.m_requirementItems[i].transform.Find("res_amount");
-        var text = amount?.GetComponent<TMP_Text>();
-        if (text == null) continue;
-        int carried = inventory.CountItems(req.m_resItem.m_itemData.m_shared.m_name, -1);
-        text.text = $"{carried}/{needed}";
-        // Keep the longer carried/needed text on one line in the slot.
-        text.textWrappingMode = TextWrappingModes.NoWrap;
+        if (!Plugin.ShowCarried.Value || piece == null) return;
+        var player = Player.m_localPlayer;
+        if (player == null) return;
+        var inventory = player.GetInventory();
+
+        // A piece may list more resources than the HUD has slots, so only the slots present are
+        // filled.
+        int n = Mathf.Min(piece.m_resources.Length, hud.m_requirementItems.Length);
+        for (int i = 0; i < n; i++)
+        {
+            var req = piece.m_resources[i];
+            if (req.m_resItem == null) continue;
+            int needed = req.GetAmount(0);
+            // A requirement with no amount keeps vanilla's text.
+            if (needed <= 0) continue;
+            Transform amount = hud.m_requirementItems[i].transform.Find("res_amount");
+            var text = amount?.GetComponent<TMP_Text>();
+            if (text == null) continue;
+            int carried = inventory.CountItems(req.m_resItem.m_itemData.m_shared.m_name, -1);
+            text.text = $"{carried}/{needed}";
+            // Keep the longer carried/needed text on one line in the slot.
+            text.textWrappingMode = TextWrappingModes.NoWrap;
+        }
     }
-}}
+}
 
 // Moving the highlight between results.
 internal static class ResultNavigation
