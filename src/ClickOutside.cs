@@ -1,4 +1,3 @@
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace BetterBuildMenu;

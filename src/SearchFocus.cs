@@ -1,5 +1,4 @@
 using TMPro;
-using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace BetterBuildMenu;
